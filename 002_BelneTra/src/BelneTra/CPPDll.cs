@@ -1,6 +1,4 @@
 using System.Runtime.InteropServices;
-using ConnectionArchieve;
-using LogOperate;
 
 namespace BelneTra
 {
