@@ -351,7 +351,7 @@ namespace MonitorManage
         /// 获取当前窗口标题即托盘窗口标题
         /// </summary>
         /// <returns></returns>
-        private string GetCurrentWindowTitle()
+        internal string GetCurrentWindowTitle()
         {
             // Language.xml sits under StartUri. Each child of root holds the language id as its
             // first child and the window title as its last child.

@@ -26,7 +26,7 @@ namespace MonitorManage.Control
         public static readonly DependencyProperty IsCheckedProperty = DependencyProperty.Register("IsChecked",
            typeof(bool), typeof(UserSwitch), new PropertyMetadata(false, OnIsCheckedChanged));
         /// <summary>
-        /// Default false with no callback on the default. imgSwitch has no image until IsChecked
+        /// Default false with no callback on the default. imgSwitch shows the XAML's off image until IsChecked
         /// first changes.
         /// </summary>
         public bool IsChecked
