@@ -48,7 +48,7 @@ namespace MessageCenterUI.View.Controls
             // shows 0.
             for (int i = 0; i < message_power.Items.Count; i++)
             {
-                DataItemType1 item = new DataItemType1();
+                SimpleControls.DataItemType1 item = new SimpleControls.DataItemType1();
                 // Each row is added to the panel before its data is bound.
                 stackpanelItemType1.Children.Add(item);
                 item.DataBinding(message_power.Items[i]);
