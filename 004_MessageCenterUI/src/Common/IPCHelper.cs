@@ -17,7 +17,8 @@
    TipsBase     {Guid, GuidDes, Type, ShowMode, Level, Timestamp, Title}
    PopupMessage TipsBase + {ContentTitle, Content, HyperlinkContent, TotalText, CheckboxText,
                 FirstBtnText, SecondBtnText, ThirdBtnText, FoldStatus, ItemsTxt:[{Title, Description, Selected}],
-                IsCheckboxListEnabled, IsChecked, CloseDelay(ms), AutoClose, ProgressValue(0..100), ProgressDescription}
+                IsCheckboxListEnabled, IsChecked, CloseDelay(ms), AutoClose, ProgressValue(0..100), ProgressDescription,
+                PicturePath}
    DocMessage   TipsBase + {Index, Progress(0..100), ImagePath, FilePath, DocTimestamp, IsTitle}
    ClipboardMessage TipsBase + {Date, Body}
    PowerMessage TipsBase + {Items:[{IconPath, Name, Type, Remark, SelectStatus}]}

@@ -96,6 +96,7 @@ namespace MessageCenterUI.Model
         public bool AutoClose { get; set; }
         public double ProgressValue { get; set; }
         public string ProgressDescription { get; set; } = "";
+        public string PicturePath { get; set; }
     }
 
     public class DocMessage : TipsBase
