@@ -18,7 +18,7 @@
    PopupMessage TipsBase + {ContentTitle, Content, HyperlinkContent, TotalText, CheckboxText,
                 FirstBtnText, SecondBtnText, ThirdBtnText, FoldStatus, ItemsTxt:[{Title, Description, Selected}],
                 IsCheckboxListEnabled, IsChecked, CloseDelay(ms), AutoClose, ProgressValue(0..100), ProgressDescription,
-                PicturePath}
+                PicturePath, FirstBtnDroplist, SecondBtnDroplist, ThirdBtnDroplist:[option texts]}
    DocMessage   TipsBase + {Index, Progress(0..100), ImagePath, FilePath, DocTimestamp, IsTitle}
    ClipboardMessage TipsBase + {Date, Body}
    PowerMessage TipsBase + {Items:[{IconPath, Name, Type, Remark, SelectStatus}]}

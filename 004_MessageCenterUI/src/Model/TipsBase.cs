@@ -97,6 +97,10 @@ namespace MessageCenterUI.Model
         public double ProgressValue { get; set; }
         public string ProgressDescription { get; set; } = "";
         public string PicturePath { get; set; }
+        // The options a bottom button opens as a drop list (TIPS_TYPE_POPUP_WND_TYPE_DROPLIST).
+        public List<string> FirstBtnDroplist { get; set; }
+        public List<string> SecondBtnDroplist { get; set; }
+        public List<string> ThirdBtnDroplist { get; set; }
     }
 
     public class DocMessage : TipsBase
