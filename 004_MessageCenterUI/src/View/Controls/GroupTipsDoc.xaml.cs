@@ -461,7 +461,7 @@ namespace MessageCenterUI.View.Controls
 
         private void btnClear_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
-            // Only the local list is emptied here. Nothing is sent to DocVM.
+            DocVM.GetInstance().SetUIReply(ConstDefine.DOC_REPLY_EVENT.DOC_REPLY_EVENT_CLEAR, "");
             this.ClearDocItems();
             this.SetClearBtnStatus();
         }
