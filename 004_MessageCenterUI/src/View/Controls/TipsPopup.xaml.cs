@@ -302,6 +302,7 @@ namespace MessageCenterUI.View.Controls
         {
             // Hit testing is turned off at once so a closing card takes no more clicks.
             this.IsHitTestVisible = false;
+            this.autoCloseTimer?.Stop();
             if (animation)
             {
                 // Child 2 of CloseAction is the Height animation. Its first key frame is set to

@@ -44,6 +44,7 @@ namespace MessageCenterUI.View.SimpleControls
             // interrupts a hide fades up without a jump.
             if (has_new_message)
             {
+                pathNewMessage.Visibility = Visibility.Visible;
                 (this.Resources["NewMessageShow"] as Storyboard).Begin();
             }
             else
@@ -120,7 +121,7 @@ namespace MessageCenterUI.View.SimpleControls
         }
         /// <summary>
         /// Deselecting leaves the dot hidden and HasNewMessage false; only a later HasNewMessage
-        /// change fades it back through Opacity, but its Visibility stays Hidden.
+        /// change shows it again.
         /// </summary>
         private void OptSelectedChanged(bool is_selected)
         {
