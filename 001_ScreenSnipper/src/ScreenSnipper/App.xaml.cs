@@ -48,7 +48,7 @@ namespace ScreenSnipper
                 if (process.Id != currentProcess.Id)
                 {
                     //确保读取进程与当前程序文件在同一个地方
-                    if (Assembly.GetExecutingAssembly().Location.Replace("/", "\\") == currentProcess.MainModule.FileName)
+                    if (Assembly.GetExecutingAssembly().Location.Replace("/", "\\") == process.MainModule.FileName)
                     {
                         return process;
                     }

@@ -344,7 +344,7 @@ namespace ScreenSnipper
             }
             else if (e.Key == Key.Return)
             {
-                if (App.capture_type == App.CAPTURE_TYPE.SNIPPER && ctlSnipper.Visibility == Visibility.Visible)
+                if (App.capture_type == App.CAPTURE_TYPE.RECTANGLE && ctlSnipper.Visibility == Visibility.Visible)
                 {
                     Capture(this.ctlSnipper.Margin.Left, this.ctlSnipper.Margin.Top, this.ctlSnipper.Width, this.ctlSnipper.Height);
                 }
@@ -447,7 +447,7 @@ namespace ScreenSnipper
                 return;
             }
 
-            if (App.capture_type == App.CAPTURE_TYPE.SNIPPER)
+            if (App.capture_type == App.CAPTURE_TYPE.RECTANGLE)
             {
                 this.rectMask.StrokeThickness = 0;
 
@@ -641,12 +641,12 @@ namespace ScreenSnipper
                     ResetState();
                 }
             }
-            else if (App.capture_type == App.CAPTURE_TYPE.SNIPPER)
+            else if (App.capture_type == App.CAPTURE_TYPE.RECTANGLE)
             {
                 this.ReleaseMouseCapture();
             }
 
-            // Set only in SNIPPER mode by a left press; the dragged rectangle is saved on release.
+            // Set only in RECTANGLE mode by a left press; the dragged rectangle is saved on release.
             if (snipper_tag == true)
             {
                 this.Capture(ctlSnipper.Margin.Left, ctlSnipper.Margin.Top, ctlSnipper.Width, ctlSnipper.Height);
@@ -664,7 +664,7 @@ namespace ScreenSnipper
         private void Window_MouseMove(object sender, System.Windows.Input.MouseEventArgs e)
         {
             if (IsHintExist()) return;
-            if (App.capture_type == App.CAPTURE_TYPE.SNIPPER)
+            if (App.capture_type == App.CAPTURE_TYPE.RECTANGLE)
             {
                 if (snipper_tag)
                 {
@@ -860,7 +860,7 @@ namespace ScreenSnipper
                             }
                             else
                             {
-                                angle.Add(1.57);
+                                relativeAngles.Add(1.57);
                             }
                         }
 

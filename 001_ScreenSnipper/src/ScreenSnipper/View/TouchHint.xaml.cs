@@ -1,0 +1,10 @@
+namespace ScreenSnipper.View
+{
+    public partial class TouchHint : BaseHint
+    {
+        public TouchHint()
+        {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,10 @@
+namespace ScreenSnipper.View
+{
+    public partial class TrifingerTip : BaseHint
+    {
+        public TrifingerTip()
+        {
+            InitializeComponent();
+        }
+    }
+}

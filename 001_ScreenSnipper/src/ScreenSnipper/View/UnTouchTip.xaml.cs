@@ -1,0 +1,10 @@
+namespace ScreenSnipper.View
+{
+    public partial class UnTouchTip : BaseHint
+    {
+        public UnTouchTip()
+        {
+            InitializeComponent();
+        }
+    }
+}
