@@ -180,7 +180,7 @@ namespace ScreenSnipper.Common
         {
             int cloaked = 0;
             // Before Windows 8 the cloak attribute does not exist; the call fails and 0 stays.
-            try { DwmGetWindowAttribute(h, DWMWA_CLOAKED, out cloaked, sizeof(int)); } catch (DllNotFoundException) { }
+            DwmGetWindowAttribute(h, DWMWA_CLOAKED, out cloaked, sizeof(int));
             return IsWindowVisible(h) && !IsIconic(h) && cloaked == 0;
         }
     }
