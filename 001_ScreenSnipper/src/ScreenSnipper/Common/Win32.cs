@@ -57,6 +57,7 @@ namespace ScreenSnipper.Common
         private const uint SWP_NOSIZE = 0x0001, SWP_NOMOVE = 0x0002, SWP_SHOWWINDOW = 0x0040;
         private const uint CWP_SKIPINVISIBLE = 0x0001;
         private const int DWMWA_CLOAKED = 14;
+        private const int GWL_EXSTYLE = -20, WS_EX_TRANSPARENT = 0x20;
 
         internal delegate bool EnumWindowsProc(IntPtr hWnd, IntPtr lParam);
 
@@ -88,6 +89,8 @@ namespace ScreenSnipper.Common
         internal static extern bool IsWindowVisible(IntPtr hWnd);
         [DllImport("user32.dll")]
         private static extern bool IsIconic(IntPtr hWnd);
+        [DllImport("user32.dll")]
+        private static extern int GetWindowLong(IntPtr hWnd, int nIndex);
         [DllImport("user32.dll")]
         private static extern bool ScreenToClient(IntPtr hWnd, ref POINT lpPoint);
         [DllImport("user32.dll")]
@@ -134,8 +137,8 @@ namespace ScreenSnipper.Common
 
         /// <summary>
         /// The topmost window under the screen point (physical pixels), passing over the overlay
-        /// itself. visibleOnly skips hidden, minimised and cloaked windows; child descends one
-        /// level to the visible child window under the point. Zero when none is found.
+        /// itself. visibleOnly skips hidden, minimised, cloaked and click-through windows; child
+        /// descends one level to the visible child window under the point. Zero when none is found.
         /// </summary>
         public static IntPtr GetWindowFromPoint(int x, int y, IntPtr self, bool visibleOnly, bool child)
         {
@@ -181,7 +184,8 @@ namespace ScreenSnipper.Common
             int cloaked = 0;
             // Before Windows 8 the cloak attribute does not exist; the call fails and 0 stays.
             DwmGetWindowAttribute(h, DWMWA_CLOAKED, out cloaked, sizeof(int));
-            return IsWindowVisible(h) && !IsIconic(h) && cloaked == 0;
+            // Click-through (transparent) windows are not what the user points at.
+            return IsWindowVisible(h) && !IsIconic(h) && cloaked == 0 && (GetWindowLong(h, GWL_EXSTYLE) & WS_EX_TRANSPARENT) == 0;
         }
     }
 }
