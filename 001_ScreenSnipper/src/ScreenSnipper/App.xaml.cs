@@ -205,7 +205,7 @@ namespace ScreenSnipper
                 App.reverseDirection = true;
             }
 
-            CultureInfo ci = new CultureInfo(language, false);
+            CultureInfo ci = new CultureInfo(language.Replace('_', '-'), false);
             wndTextRightToLeft = (ci.TextInfo.IsRightToLeft);
             LogerHelper.Debug("language is " + language);
             ResourceDictionary resDict = null;
