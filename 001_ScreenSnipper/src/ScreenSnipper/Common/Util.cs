@@ -29,7 +29,7 @@ namespace ScreenSnipper.Common
 
         /// <summary>
         /// The user's locale name, e.g. "zh-CN", from the registry, else the UI culture, else
-        /// "en-US". Every Arabic locale becomes "ar-SA", the name App tests for right-to-left.
+        /// "en-US".
         /// </summary>
         public static string GetCurrentLanguage()
         {
@@ -42,7 +42,7 @@ namespace ScreenSnipper.Common
                 language = CultureInfo.CurrentUICulture.Name;
             if (language.Length < 2)
                 language = "en-US";
-            return language.StartsWith("ar-") ? "ar-SA" : language;
+            return language;
         }
 
         public static bool IsFirstTriFinger()
