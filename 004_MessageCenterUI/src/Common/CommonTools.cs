@@ -198,7 +198,7 @@ namespace MessageCenterUI.Common
         #endregion
 
         /// <summary>
-        /// Fills the template ("%d" takes the next number, "{n}" the n-th) into out_text as
+        /// Fills the template (each "%d" takes the next number) into out_text as
         /// NUL-terminated UTF-16; false when it does not fit.
         /// </summary>
         public static bool GetMultiVarStrForDotnet(string template, int[] args, int arg_count, string lang, byte[] out_text, int out_size)
@@ -208,11 +208,7 @@ namespace MessageCenterUI.Common
                 return false;
             }
             int next = 0;
-            string text = Regex.Replace(template, @"%d|\{(\d+)\}", m =>
-            {
-                int i = m.Groups[1].Success ? int.Parse(m.Groups[1].Value) : next++;
-                return i < arg_count ? args[i].ToString() : m.Value;
-            });
+            string text = Regex.Replace(template, "%d", m => next < arg_count ? args[next++].ToString() : m.Value);
             byte[] bytes = Encoding.Unicode.GetBytes(text + "\0");
             if (bytes.Length > out_size || bytes.Length > out_text.Length)
             {

@@ -131,7 +131,12 @@ namespace MessageCenterUI.Model
         public BitmapSource FileIcon
         {
             get { return fileIcon; }
-            set { fileIcon = value; OnPropertyChanged(nameof(FileIcon)); }
+            set
+            {
+                // Made on the IPC thread and shown on the UI thread.
+                if (value != null && value.CanFreeze) value.Freeze();
+                fileIcon = value; OnPropertyChanged(nameof(FileIcon));
+            }
         }
     }
 
