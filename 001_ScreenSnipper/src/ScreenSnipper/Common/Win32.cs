@@ -15,13 +15,6 @@ namespace ScreenSnipper.Common
     }
 
     [StructLayout(LayoutKind.Sequential)]
-    public struct POINT
-    {
-        public int X;
-        public int Y;
-    }
-
-    [StructLayout(LayoutKind.Sequential)]
     public struct WINDOWINFO
     {
         public uint cbSize;
@@ -55,7 +48,6 @@ namespace ScreenSnipper.Common
 
         private static readonly IntPtr HWND_TOPMOST = new IntPtr(-1);
         private const uint SWP_NOSIZE = 0x0001, SWP_NOMOVE = 0x0002, SWP_SHOWWINDOW = 0x0040;
-        private const uint CWP_SKIPINVISIBLE = 0x0001;
         private const int DWMWA_CLOAKED = 14;
         private const int GWL_EXSTYLE = -20, WS_EX_TRANSPARENT = 0x20;
 
@@ -91,10 +83,6 @@ namespace ScreenSnipper.Common
         private static extern bool IsIconic(IntPtr hWnd);
         [DllImport("user32.dll")]
         private static extern int GetWindowLong(IntPtr hWnd, int nIndex);
-        [DllImport("user32.dll")]
-        private static extern bool ScreenToClient(IntPtr hWnd, ref POINT lpPoint);
-        [DllImport("user32.dll")]
-        private static extern IntPtr ChildWindowFromPointEx(IntPtr hWndParent, POINT pt, uint uFlags);
         [DllImport("user32.dll")]
         internal static extern int GetSystemMetrics(int nIndex);
         [DllImport("user32.dll", CharSet = CharSet.Unicode)]
@@ -137,8 +125,8 @@ namespace ScreenSnipper.Common
 
         /// <summary>
         /// The topmost window under the screen point (physical pixels), passing over the overlay
-        /// itself. visibleOnly skips hidden, minimised, cloaked and click-through windows; child
-        /// descends one level to the visible child window under the point. Zero when none is found.
+        /// itself. visibleOnly skips hidden, minimised, cloaked and click-through windows; child is
+        /// false at every call, so the top-level window is returned. Zero when none is found.
         /// </summary>
         public static IntPtr GetWindowFromPoint(int x, int y, IntPtr self, bool visibleOnly, bool child)
         {
@@ -149,12 +137,7 @@ namespace ScreenSnipper.Common
                     continue;
                 if (x < rc.Left || x >= rc.Right || y < rc.Top || y >= rc.Bottom)
                     continue;
-                if (!child)
-                    return h;
-                POINT pt = new POINT { X = x, Y = y };
-                ScreenToClient(h, ref pt);
-                IntPtr c = ChildWindowFromPointEx(h, pt, CWP_SKIPINVISIBLE);
-                return c != IntPtr.Zero ? c : h;
+                return h;
             }
             return IntPtr.Zero;
         }
