@@ -128,6 +128,7 @@ namespace MessageCenterUI.ViewModel
         private bool Add(DocMessage doc)
         {
             bool ret = false;
+            SetFileIcon(doc);
             lock (locker)
             {
                 if (!messages.ContainsKey(doc.Index))
@@ -163,12 +164,7 @@ namespace MessageCenterUI.ViewModel
                     if (!String.IsNullOrEmpty(doc.FilePath))
                     {
                         messages[doc.Index].FilePath = doc.FilePath;
-                        // The icon is refreshed only when the file already exists on disk, so a
-                        // path reported before the file is written keeps the old icon.
-                        if (File.Exists(doc.FilePath))
-                        {
-                            messages[doc.Index].FileIcon = UICommonTools.GetIconImageByFileName(doc.FilePath);
-                        }
+                        SetFileIcon(messages[doc.Index]);
                     }
                     // A new non-zero timestamp raises MoveDocEvent with the stored entry, for
                     // example 100 then 250 moves it. This event is raised inside the lock, so a
@@ -198,6 +194,7 @@ namespace MessageCenterUI.ViewModel
         private bool Refresh(List<DocMessage> doc_items)
         {
             bool ret = false;
+            doc_items.ForEach(SetFileIcon);
             lock (locker)
             {
                 messages.Clear();
@@ -219,6 +216,18 @@ namespace MessageCenterUI.ViewModel
                 RefreshDocEvent(doc_items);
             }
             return ret;
+        }
+
+        /// <summary>
+        /// The icon is set only when the file already exists on disk, so a path reported before
+        /// the file is written keeps the old icon.
+        /// </summary>
+        private static void SetFileIcon(DocMessage doc)
+        {
+            if (File.Exists(doc.FilePath))
+            {
+                doc.FileIcon = UICommonTools.GetIconImageByFileName(doc.FilePath);
+            }
         }
 
         public delegate void AddDocEventHandler(DocMessage doc);

@@ -84,6 +84,11 @@ namespace MessageCenterUI.View.Controls
 
         public void ClearBaseTips()
         {
+            // Each card is removed as TipsRemove removes it, so a countdown card stops its timer.
+            foreach (ITipsBase tips in ui_items.Values)
+            {
+                tips.RemoveTips(false);
+            }
             this.stackpanelMessage.Children.Clear();
             ui_items.Clear();
         }

@@ -508,6 +508,7 @@ namespace MessageCenterUI.View.Controls
                 formatted_content_text = UICommonTools.GetNormalStringSize(data_context.Content, txtContent, txtContent.Width);
                 txtContent.Visibility = Visibility.Visible;
             }
+            checkboxContainer.Visibility = String.IsNullOrEmpty(data_context.CheckboxText) ? Visibility.Collapsed : Visibility.Visible;
             if (!String.IsNullOrEmpty(data_context.CheckboxText))
             {
                 // Sets the first checkbox image. The sender and args are not used.
