@@ -82,6 +82,16 @@ namespace Tests
         }
 
         [Fact]
+        public void ARestartedDiscoveryTimesOutOnce()
+        {
+            var d = new BluetoothDiscoverer();
+            Assert.Equal(0, d.StartDiscovery(sent, 0, 1));
+            Assert.Equal(0, d.StartDiscovery(sent, 0, 1));
+            Assert.Equal((int)ScanErrMsg.ERR_SEARCH_TIMEOUT, Next(sent));
+            Assert.False(sent.Status.TryTake(out _, 2500));
+        }
+
+        [Fact]
         public void RadioKeepsItsNameAndMode()
         {
             var d = new BluetoothDiscoverer();
@@ -90,7 +100,7 @@ namespace Tests
             Assert.Equal(0, d.EnableDiscoverable());
             Assert.Contains("|Discoverable|", File.ReadAllText("radio.txt"));
             Assert.Equal(0, d.DisableDiscoverable());
-            Assert.Contains("|PowerOff|", File.ReadAllText("radio.txt"));
+            Assert.Contains("|Connectable|", File.ReadAllText("radio.txt"));
             File.Delete("radio.txt");
             Assert.Null(d.RadioName);
             Assert.Equal((int)StatusRetMsg.ERR_OTHER, d.DisableDiscoverable());

@@ -69,6 +69,11 @@ namespace SynergyBTLibrary
                 mListener = listener;
                 mBTDevices.Clear();
 
+                if (mTimer != null)
+                {
+                    mTimer.Stop();
+                    mTimer.Dispose();
+                }
                 mTimer = new System.Timers.Timer();
                 mTimer.Enabled = true;
                 mTimer.Interval = secondsTimeout * 1000;
@@ -292,7 +297,7 @@ namespace SynergyBTLibrary
             BluetoothRadio radio = initRadio();
             if (radio != null)
             {
-                radio.Mode = RadioMode.PowerOff;
+                radio.Mode = RadioMode.Connectable;
                 result = (int)SetBTModeMsg.SET_BT_SUCCESS;
             }
             else

@@ -83,6 +83,12 @@ namespace SynergyBTLibrary
                         return result;
                     }
 
+                    if (mSendThread != null && mSendThread.IsAlive && mSenderContext != null)
+                    {
+                        result = (int)StatusRetMsg.ERR_OTHER;
+                        return result;
+                    }
+
                     if (mSenderContext == null)
                     {
                         BluetoothAddress addr = new BluetoothAddress(deviceSummary.ulmacAddress);
@@ -194,7 +200,7 @@ namespace SynergyBTLibrary
                     return retCode;
                 }
 
-                if (mReceiveThread == null)
+                if (mReceiveThread == null || !mReceiveThread.IsAlive)
                 {
                     mReceiveThread = new Thread(new ThreadStart(receiveFile));
                     mReceiveThread.Start();

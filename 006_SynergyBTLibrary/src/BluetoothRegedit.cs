@@ -95,10 +95,11 @@ namespace SynergyBTLibrary
                     btRk = Registry.CurrentUser.CreateSubKey(mBTRegistryPath);
                 }
                 btRk.SetValue(mKeyValueName, "0", RegistryValueKind.DWord);
+                btRk.Close();
             }
             catch (Exception e)
             {
-                Trace.TraceError("DisableBluetoothNotify BluetoothRegedit", "error:" + e.Message);
+                Trace.TraceError("DisableBluetoothNotify BluetoothRegedit error:" + e.Message);
             }
         }
 
@@ -112,6 +113,7 @@ namespace SynergyBTLibrary
                     btRk = Registry.CurrentUser.CreateSubKey(mBTRegistryPath);
                 }
                 btRk.SetValue(mKeyValueName, "1", RegistryValueKind.DWord);
+                btRk.Close();
             }
             catch (Exception e)
             {

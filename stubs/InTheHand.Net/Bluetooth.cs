@@ -7,7 +7,7 @@ using InTheHand.Net.Sockets;
 
 namespace InTheHand.Net.Bluetooth
 {
-    public enum RadioMode { PowerOff, Discoverable }
+    public enum RadioMode { PowerOff, Connectable, Discoverable }
 
     public enum DeviceClass { Computer = 0x100, Phone = 0x200 }
 
