@@ -35,7 +35,7 @@ namespace MonitorManage
         /// <param name="filePath"></param>
         /// <returns></returns>
         [DllImport("kernel32")]
-        private static extern long WritePrivateProfileString(string section, string key, string val, string filePath);
+        private static extern int WritePrivateProfileString(string section, string key, string val, string filePath);
         /// <summary>
         /// Ini文件读取权限读取
         /// </summary>

@@ -13,7 +13,7 @@ namespace MonitorManageStart
     {
 
         [DllImport("kernel32")]
-        private static extern long WritePrivateProfileString(
+        private static extern int WritePrivateProfileString(
             string section,
             string key,
             string val,
@@ -69,8 +69,13 @@ namespace MonitorManageStart
             SetMouseRightMenuName smrm = new SetMouseRightMenuName();
             try
             {
-                // If this throws, SetColorDll is skipped, since both calls share one try block.
                 smrm.MofifyMouseRightMenuName();
+            }
+            catch (Exception)
+            {
+            }
+            try
+            {
                 SetColorDll();
             }
             catch (Exception)
@@ -269,14 +274,13 @@ namespace MonitorManageStart
                 {
                     RegistryKey mMachine = Registry.CurrentUser;
 
-                    RegistryKey mMachineRegLang = mUser.OpenSubKey(@"Control Panel\International", true);
+                    RegistryKey mMachineRegLang = mMachine.OpenSubKey(@"Control Panel\International", true);
 
                     try
                     {
-                        // In this branch mUserRegLang is always null, so "en-US" is always
-                        // written.
-                        if (mUserRegLang != null)
-                            File.WriteAllText(sLangPath, mUserRegLang.GetValue("LocaleName").ToString());
+                        // Falls back to the current user's own key; "en-US" only when it is missing.
+                        if (mMachineRegLang != null)
+                            File.WriteAllText(sLangPath, mMachineRegLang.GetValue("LocaleName").ToString());
                         else
                             File.WriteAllText(sLangPath, "en-US");
                     }
