@@ -284,6 +284,7 @@ namespace ScreenSnipper
                 string _obj = App.image_path;
                 BitmapCreator.SaveBitmapImageIntoFile(_obj, (int)x, (int)y, (int)width, (int)height);
                 LogerHelper.Debug("Capture:filename=" + _obj);
+                shotOk = true;
             }
             MainWindowExit();
         }
@@ -738,7 +739,8 @@ namespace ScreenSnipper
 
         /// <summary>
         /// In TOUCH mode the first finger down owns the stroke through touchId; other fingers only
-        /// add to the count. In ARBITARY mode touches only switch the effect to every point.
+        /// add to the count. In ARBITARY mode touches add to the count and switch the effect to
+        /// every point.
         /// </summary>
         private void Window_TouchDown(object sender, TouchEventArgs e)
         {
@@ -767,6 +769,10 @@ namespace ScreenSnipper
             }
             else if (App.capture_type == App.CAPTURE_TYPE.ARBITARY)
             {
+                lock (lockObj)
+                {
+                    ++totalFingers;
+                }
                 this.rectMask.StrokeThickness = 0;
                 fingerWhenArbitary = true;
                 return;
@@ -1100,6 +1106,7 @@ namespace ScreenSnipper
                             {
                                 LogerHelper.Error("GetNearWindowFromLine failed, error:" + ex.Message);
                                 MainWindowExit();
+                                return;
                             }
                             bool is_success = false;
                             if (ptr != IntPtr.Zero)
