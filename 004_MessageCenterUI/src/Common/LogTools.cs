@@ -50,9 +50,9 @@ namespace MessageCenterUI.Common
         private static void LogOut(LOG_LEVEL level, string message)
         {
             StackTrace st = new StackTrace();
-            // Frame 0 is LogOut itself and frame 1 is its direct caller. Adding another wrapper
-            // layer changes which method is named.
-            MethodBase method = st.GetFrame(1).GetMethod();
+            // Frame 0 is LogOut itself, frame 1 the LOGGER_* wrapper and frame 2 its caller. Adding
+            // another wrapper layer changes which method is named.
+            MethodBase method = st.GetFrame(2).GetMethod();
             String className = method.ReflectedType.Name;
             String methodName = method.Name;
             StringBuilder sMessage = new StringBuilder(1024);

@@ -449,6 +449,7 @@ namespace MessageCenterUI.Common
             if (subKey.GetValue("isSmartAudioAppValid") == null)
             {
                 LogTools.LOGGER_WARN("SmartAudio reg value isSmartAudioAppValid is not exist");
+                subKey.Close();
                 return false;
             }
             bool res = false;
@@ -458,6 +459,7 @@ namespace MessageCenterUI.Common
             res = Int32.TryParse(subKey.GetValue("isSmartAudioAppValid").ToString(), System.Globalization.NumberStyles.AllowHexSpecifier, null, out value);
             //HiVoiceAssistant情感助手是否安装 注册表结果 0 没有安装  1 已安装
             LogTools.LOGGER_WARN("SmartAudio reg value is : " + value);
+            subKey.Close();
             return res && value == 1;
         }
 
@@ -662,12 +664,12 @@ namespace MessageCenterUI.Common
             int pos = filepath.IndexOf("file='");
             if (pos != -1)
             {
-                // Both indexes are taken from the first quote in the string. Example:
+                // Both indexes are taken from the quote of the "file='" marker. Example:
                 // "file='a.png'" gives "a.png". Input without "file='" is appended whole.
-                int second_pos = filepath.Substring(filepath.IndexOf("'") + 1).IndexOf("'");
+                int second_pos = filepath.Substring(filepath.IndexOf("'", pos) + 1).IndexOf("'");
                 if (second_pos != -1)
                 {
-                    filename = filepath.Substring(filepath.IndexOf("'") + 1, second_pos);
+                    filename = filepath.Substring(filepath.IndexOf("'", pos) + 1, second_pos);
                 }
             }
 

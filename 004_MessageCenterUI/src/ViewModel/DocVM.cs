@@ -60,12 +60,14 @@ namespace MessageCenterUI.ViewModel
                     int index = 0;
                     if (int.TryParse(para, out index))
                     {
-                        if (messages.ContainsKey(index))
+                        lock (locker)
                         {
-                            // Read the Guid before Remove below drops the entry. This lookup is
-                            // outside the lock, so a concurrent IPC removal between the check and
-                            // the read can throw.
-                            CommonTools.SendUICloseTips(messages[index].Guid);
+                            if (messages.ContainsKey(index))
+                            {
+                                // Read the Guid before Remove below drops the entry, under the
+                                // lock that the IPC thread's changes take.
+                                CommonTools.SendUICloseTips(messages[index].Guid);
+                            }
                         }
                         Remove(index);
                     }

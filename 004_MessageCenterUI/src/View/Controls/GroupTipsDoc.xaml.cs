@@ -109,6 +109,9 @@ namespace MessageCenterUI.View.Controls
         public void ClearDocItems()
         {
             binding_items.Clear();
+            // The day boundaries are taken anew, so a refresh after midnight or a clock change
+            // groups the documents under the right headings.
+            InitTitleItems();
         }
 
         public void AddDocItems(DocMessage doc)
@@ -144,7 +147,7 @@ namespace MessageCenterUI.View.Controls
             SetContentStatus();
 
             // While a refresh started from the button is in progress, the clear button and
-            // empty-list notice are left as they are. The FAIL result resets the flag.
+            // empty-list notice are left as they are. Any sync result resets the flag.
             if (this.isSyncBtnClick == false)
             {
                 SetClearBtnStatus();
@@ -198,6 +201,8 @@ namespace MessageCenterUI.View.Controls
             // case then shows them again only while the phone is connected.
             SetBtnRefreshStatus(false, 0.4, Visibility.Collapsed);
             docSyncRetry.Visibility = Visibility.Collapsed;
+            // Any result ends the refresh the button started.
+            this.isSyncBtnClick = false;
 
             switch (status)
             {
@@ -444,7 +449,7 @@ namespace MessageCenterUI.View.Controls
 
         private void BtnRefreshMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
-            // Marks that the refresh was user-initiated until a FAIL result arrives. The hover
+            // Marks that the refresh was user-initiated until a sync result arrives. The hover
             // image stays until the button is released or the mouse leaves.
             this.isSyncBtnClick = true;
             const string strBtnRefreshHover = @"pack://application:,,,/MessageCenterUI;component/Resource/Image/ic_refresh_hover.png";

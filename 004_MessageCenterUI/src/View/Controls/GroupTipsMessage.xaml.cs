@@ -17,8 +17,8 @@ namespace MessageCenterUI.View.Controls
     public partial class GroupTipsMessage
     {
         /// <summary>
-        /// Maps a tip's key to its control; only AddTips adds entries and only RemoveBaseTips and
-        /// ClearBaseTips take them out.
+        /// Maps a tip's key to its control; only AddTips adds entries and only RemoveBaseTips,
+        /// ClearBaseTips and a replacing RefreshBaseTips take them out.
         /// </summary>
         private Dictionary<string, ITipsBase> ui_items = new Dictionary<string, ITipsBase>();
 
@@ -115,12 +115,12 @@ namespace MessageCenterUI.View.Controls
                 animation = true;
             }
 
-            // The old control is removed from the panel without animation, but its dictionary
-            // entry stays, so AddTips below still sees the key and returns null; only UpdateTips
-            // can act on it.
+            // The old control is removed from the panel without animation, together with its
+            // dictionary entry, so AddTips below puts the new control in its slot.
             if (message.GuidDes != "" && ui_items.ContainsKey(message.GuidDes) == true)
             {
                 ui_items[message.GuidDes].RemoveTips(false);
+                ui_items.Remove(message.GuidDes);
                 CommonTools.SendUICloseTips(message.GuidDes);
             }
 

@@ -591,7 +591,8 @@ namespace MessageCenterUI.View.Controls
                 int data = (int)Math.Round(spans, MidpointRounding.AwayFromZero);
                 txtCountdown.Text = GetTranslatedCountdownText(countDownDesc, data);
                 // A one-second tick, matching INTERVAL, so each Elapsed call takes 1000 ms off
-                // CloseDelay.
+                // CloseDelay. A timer from an earlier Loaded is closed first, so only one counts.
+                this.autoCloseTimer?.Close();
                 this.autoCloseTimer = new System.Timers.Timer(((double)1000));
 
                 this.autoCloseTimer.Elapsed += new System.Timers.ElapsedEventHandler(this.AutoCloseTimer_Elapsed);
@@ -663,15 +664,16 @@ namespace MessageCenterUI.View.Controls
             if (droplistCtxs != null && droplistCtxs.Count > 0)
             {
                 droplistContainer.Children.Clear();
-                foreach (string ctx in droplistCtxs)
+                for (int i = 0; i < droplistCtxs.Count; i++)
                 {
+                    string ctx = droplistCtxs[i];
                     if (!String.IsNullOrEmpty(ctx))
                     {
                         DroplistItem item = new DroplistItem();                        
-                        // The option tag is "buttonName_index", for example "secondBtn_1". IndexOf
-                        // returns the first match, so repeated option texts share one index. Empty
-                        // options are skipped but still count in the numbering.
-                        item.Tag = string.Format("{0}_{1}", button.Name, droplistCtxs.IndexOf(ctx));
+                        // The option tag is "buttonName_index", for example "secondBtn_1", with
+                        // the option's own position, so repeated option texts keep their own
+                        // index. Empty options are skipped but still count in the numbering.
+                        item.Tag = string.Format("{0}_{1}", button.Name, i);
                         item.MouseLeftButtonUp += DroplistItem_MouseLeftButtonUp;
                         item.optionText.Text = ctx;
                         droplistContainer.Children.Add(item);

@@ -89,10 +89,9 @@ namespace MessageCenterUI.View.Controls
                 parent_container.Children.Insert(index, this);
                 DoubleAnimationUsingKeyFrames double_animation = ((Storyboard)this.Resources["OpenAction"]).Children[0] as DoubleAnimationUsingKeyFrames;
                 EasingDoubleKeyFrame open_end_keyframe = double_animation.KeyFrames[0] as EasingDoubleKeyFrame;
-                // Target is 59 plus optional parts, e.g. content title and buttons with no text
-                // gives 59 + 20 + 33 = 112. The 160 px picture area is not included, so the card
-                // jumps to its full size when OpenAction_Completed resets Height.
-                open_end_keyframe.Value = 59;
+                // Target is 59 plus the 160 px picture area plus optional parts, e.g. content
+                // title and buttons with no text gives 59 + 160 + 20 + 33 = 272.
+                open_end_keyframe.Value = 59 + this.gridContent.Height;
                 if (!string.IsNullOrEmpty((data_context as PopupMessage).ContentTitle))
                 {
                     open_end_keyframe.Value += CONTENT_SINGLE_HEIGHT;

@@ -164,9 +164,8 @@ namespace MessageCenterUI.View.Controls
                 // in XAML breaks this lookup.
                 DoubleAnimationUsingKeyFrames doubleAnimation = (Resources["CloseAction"] as Storyboard).Children[2] as DoubleAnimationUsingKeyFrames;
                 EasingDoubleKeyFrame value = doubleAnimation.KeyFrames[0] as EasingDoubleKeyFrame;
-                // gridContent has no Height set in XAML, so this reads NaN unless a height is
-                // assigned elsewhere.
-                value.Value = gridContent.Height;       //整个控件初始高度
+                // gridContent has no Height set in XAML, so its rendered height is taken.
+                value.Value = gridContent.ActualHeight;       //整个控件初始高度
                 //播放动效
                 (Resources["CloseAction"] as Storyboard).Begin();
             }

@@ -104,12 +104,16 @@ namespace MessageCenterUI.View.SimpleControls
             {
                 this.pathLoading.Fill = new ImageBrush(new BitmapImage(new Uri("pack://application:,,,/MessageCenterUI;component/Resource/Image/loading/loading_" + index + ".png")));
             };
-            this.Dispatcher.BeginInvoke(loading_callback, loading_index);
-            loading_index += 1;
-            // Frames are numbered 1 to 30 and wrap back to 1. The index is never reset, so a
-            // restarted spinner resumes from where it stopped.
-            if (loading_index > LOADING_PIC_TOTAL)
-                loading_index = 1;
+            // Ticks may overlap on pool threads, so the frame is taken and advanced under a lock.
+            lock (this.timer_loading)
+            {
+                this.Dispatcher.BeginInvoke(loading_callback, loading_index);
+                loading_index += 1;
+                // Frames are numbered 1 to 30 and wrap back to 1. The index is never reset, so a
+                // restarted spinner resumes from where it stopped.
+                if (loading_index > LOADING_PIC_TOTAL)
+                    loading_index = 1;
+            }
         }
 
         /// <summary>
