@@ -696,8 +696,8 @@ namespace ScreenSnipper
                     fingerTrack.Add(tempPoint);
                     int lineCount = line.Points.Count();
                     // Past _Step points the stroke is checked for a loop. If one is found the
-                    // stroke is thrown away, otherwise the limit grows by 500, so a very long
-                    // stroke keeps being rechecked.
+                    // stroke is thrown away and this move ends there, otherwise the limit grows by
+                    // 500, so a very long stroke keeps being rechecked.
                     if (lineCount > _Step)
                     {
                         int start_index = 0;
@@ -705,6 +705,7 @@ namespace ScreenSnipper
                         if (global::ScreenSnipper.Common.PointCalculator.IsCrossCircle(fingerTrack, ref start_index, ref end_index))
                         {
                             ResetState();
+                            return;
                         }              
                         else
                         {

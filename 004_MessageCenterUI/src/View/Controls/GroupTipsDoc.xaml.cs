@@ -112,6 +112,9 @@ namespace MessageCenterUI.View.Controls
             // The day boundaries are taken anew, so a refresh after midnight or a clock change
             // groups the documents under the right headings.
             InitTitleItems();
+            // A refresh to an empty list adds nothing, so the clear button and the empty-list
+            // notice are set here.
+            SetClearBtnStatus();
         }
 
         public void AddDocItems(DocMessage doc)
