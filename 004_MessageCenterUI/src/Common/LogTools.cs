@@ -3,6 +3,7 @@ using System.Runtime.InteropServices;
 using System.Diagnostics;
 using System.Text;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 
 namespace MessageCenterUI.Common
 {
@@ -27,31 +28,37 @@ namespace MessageCenterUI.Common
         public static extern void StopLogger();
 
         //输出调试日志
+        [MethodImpl(MethodImplOptions.NoInlining)]
         public static void LOGGER_DEBUG(string message)
         {
             LogOut(LOG_LEVEL.LOG_LEVEL_DEBUG, message);
         }
         //输出信息日志
+        [MethodImpl(MethodImplOptions.NoInlining)]
         public static void LOGGER_INFO(string message)
         {
             LogOut(LOG_LEVEL.LOG_LEVEL_INFO, message);
         }
         //输出警告日志
+        [MethodImpl(MethodImplOptions.NoInlining)]
         public static void LOGGER_WARN(string message)
         {
             LogOut(LOG_LEVEL.LOG_LEVEL_WARN, message);
         }
         //输出错误日志
+        [MethodImpl(MethodImplOptions.NoInlining)]
         public static void LOGGER_ERROR(string message)
         {
             LogOut(LOG_LEVEL.LOG_LEVEL_ERROR, message);
         }
         //调用方法
+        [MethodImpl(MethodImplOptions.NoInlining)]
         private static void LogOut(LOG_LEVEL level, string message)
         {
             StackTrace st = new StackTrace();
-            // Frame 0 is LogOut itself, frame 1 the LOGGER_* wrapper and frame 2 its caller. Adding
-            // another wrapper layer changes which method is named.
+            // Frame 0 is LogOut itself, frame 1 the LOGGER_* wrapper and frame 2 its caller;
+            // neither LogOut nor the wrapper is inlined. Adding another wrapper layer changes
+            // which method is named.
             MethodBase method = st.GetFrame(2).GetMethod();
             String className = method.ReflectedType.Name;
             String methodName = method.Name;
