@@ -233,10 +233,6 @@ namespace MessageCenterUI.View.Controls
                             SetBtnRefreshStatus(false, 0.4, Visibility.Visible);
                         }
                         this.SetClearBtnStatus();
-                        // Clears the flag that RemoveDocItem checks, so clear-button updates
-                        // resume after a failed refresh.
-                        this.isSyncBtnClick = false;
-                        
                         docSyncRetry.Status = SimpleControls.DocSync.DOC_SYNC_STATUS.DOC_SYNC_STATUS_FAIL;
                     }
                     break;
@@ -471,7 +467,6 @@ namespace MessageCenterUI.View.Controls
         {
             DocVM.GetInstance().SetUIReply(ConstDefine.DOC_REPLY_EVENT.DOC_REPLY_EVENT_CLEAR, "");
             this.ClearDocItems();
-            this.SetClearBtnStatus();
         }
 
         private void SetClearBtnStatus()
