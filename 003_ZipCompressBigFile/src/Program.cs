@@ -8,19 +8,19 @@ namespace ZipCompressBigFile
     {
         static void Main(string[] args)
         {
-            System.Text.StringBuilder pliz = new System.Text.StringBuilder();
+            System.Text.StringBuilder joinedArgs = new System.Text.StringBuilder();
             foreach (string s in args)
             {
-                pliz.Append(s + " ");
+                joinedArgs.Append(s + " ");
             }
 
             // Rejoined args look like "[src][dest]"; trimming outer brackets and turning "][" into
             // "|" yields {src, dest}, keeping spaces inside paths.
-            string[] coupdemarde = pliz.ToString().Trim(' ').Trim('[').Trim(']').Replace("][", "|").Split('|');
+            string[] paths = joinedArgs.ToString().Trim(' ').Trim('[').Trim(']').Replace("][", "|").Split('|');
 
 
             // false excludes the source folder itself, so the archive holds only its contents.
-            ZipFile.CreateFromDirectory(coupdemarde[0], coupdemarde[1], CompressionLevel.Optimal, false);
+            ZipFile.CreateFromDirectory(paths[0], paths[1], CompressionLevel.Optimal, false);
 
         }
     }
