@@ -69,7 +69,7 @@ namespace MonitorManageStart
             SetMouseRightMenuName smrm = new SetMouseRightMenuName();
             try
             {
-                smrm.MofifyMouseRightMenuName();
+                smrm.ModifyMouseRightMenuName();
             }
             catch (Exception)
             {
@@ -187,12 +187,12 @@ namespace MonitorManageStart
         /// <returns>true 表示成功，false 表示失败</returns>
         public static bool Write(string Section, string Key, string Value, string iniFilePath)
         {
-            long OpStation;
+            int result;
             if (File.Exists(iniFilePath))
             {
-                OpStation = WritePrivateProfileString(Section, Key, Value, iniFilePath);
+                result = WritePrivateProfileString(Section, Key, Value, iniFilePath);
                 // WritePrivateProfileString returns zero on failure, so zero maps to false.
-                if (OpStation == 0)
+                if (result == 0)
                 {
                     return false;
                 }
@@ -203,8 +203,8 @@ namespace MonitorManageStart
                 string secondPath = @"C:\Program Files\Galvorio\HwLcdEnhancement\SetColor.ini";
                 if (File.Exists(secondPath))
                 {
-                    OpStation = WritePrivateProfileString(Section, Key, Value, secondPath);
-                    if (OpStation == 0)
+                    result = WritePrivateProfileString(Section, Key, Value, secondPath);
+                    if (result == 0)
                     {
                         return false;
                     }
@@ -224,7 +224,7 @@ namespace MonitorManageStart
             /// <summary>
             /// 修改菜单选项
             /// </summary>
-            public void MofifyMouseRightMenuName()
+            public void ModifyMouseRightMenuName()
             {
                 // 获取语言配置确定菜单显示的基准
                 string configPath = ConfigurationManager.AppSettings["StartUri"] + @"\Language.xml";
@@ -247,13 +247,13 @@ namespace MonitorManageStart
 
                 WindowsIdentity currentUser = WindowsIdentity.GetCurrent();
 
-                string useSId = currentUser.User.ToString();
+                string userSid = currentUser.User.ToString();
 
                 RegistryKey mUser = Registry.Users;
 
                 // Looks up the current user's hive under HKEY_USERS by SID. The key is opened
                 // writable even though it is only read.
-                RegistryKey mUserRegLang = mUser.OpenSubKey(useSId + @"\Control Panel\International", true);
+                RegistryKey mUserRegLang = mUser.OpenSubKey(userSid + @"\Control Panel\International", true);
                 string sLangPath = "C:\\ProgramData\\Comms\\HwLcdEnhancement\\language.txt";
                 if (mUserRegLang != null)
                 {
@@ -272,15 +272,15 @@ namespace MonitorManageStart
                 }
                 else
                 {
-                    RegistryKey mMachine = Registry.CurrentUser;
+                    RegistryKey mCurrentUser = Registry.CurrentUser;
 
-                    RegistryKey mMachineRegLang = mMachine.OpenSubKey(@"Control Panel\International", true);
+                    RegistryKey mCurrentUserRegLang = mCurrentUser.OpenSubKey(@"Control Panel\International", true);
 
                     try
                     {
                         // Falls back to the current user's own key; "en-US" only when it is missing.
-                        if (mMachineRegLang != null)
-                            File.WriteAllText(sLangPath, mMachineRegLang.GetValue("LocaleName").ToString());
+                        if (mCurrentUserRegLang != null)
+                            File.WriteAllText(sLangPath, mCurrentUserRegLang.GetValue("LocaleName").ToString());
                         else
                             File.WriteAllText(sLangPath, "en-US");
                     }
