@@ -176,7 +176,7 @@ namespace Tests
             public void OnDeviceFound(BluetoothDeviceSummary d) => Found.Add(d.strDevName + " " + d.devType);
             public void OnDeviceDisappeared(BluetoothDeviceSummary d) { }
             public void OnStatusChange(int status, int reason) { SearchStatus = status; Status.Add(reason); }
-            public void NotifyProgress(uint fileIndex, uint fileCount, uint precent, uint remainTimes, uint speed) => MaxPercent = Math.Max(MaxPercent, (int)precent);
+            public void NotifyProgress(uint fileIndex, uint fileCount, uint percent, uint remainTimes, uint speed) => MaxPercent = Math.Max(MaxPercent, (int)percent);
             public void NotifyStatus(int status) => Status.Add(status);
             public bool RequestReceive(BluetoothDeviceSummary device, int fileCount, BluetoothTransFileInfo first) { From = device.strDevName; return Accept; }
             public void NotifyFileRecieve(BluetoothDeviceSummary device, int fileIndex, int fileCount, ref BluetoothTransFileInfo info) => info.saveFilePath = SaveAs ?? "C:\\in\\" + info.fileName;

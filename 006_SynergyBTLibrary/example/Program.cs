@@ -80,9 +80,9 @@ namespace SynergyBTExample
             done.Set();
         }
 
-        public void NotifyProgress(uint fileIndex, uint fileCount, uint precent, uint remainTimes, uint speed)
+        public void NotifyProgress(uint fileIndex, uint fileCount, uint percent, uint remainTimes, uint speed)
         {
-            Console.WriteLine("File {0}/{1}: {2}% {3} s left, {4} B/s", fileIndex + 1, fileCount, precent, remainTimes, speed);
+            Console.WriteLine("File {0}/{1}: {2}% {3} s left, {4} B/s", fileIndex + 1, fileCount, percent, remainTimes, speed);
         }
 
         public void NotifyStatus(int status)

@@ -21,7 +21,7 @@ namespace SynergyBTLibrary
 
     public interface IBluetoothTransProgressListener
     {
-        void NotifyProgress(uint fileIndex, uint fileCount, uint precent, uint remainTimes, uint speed);
+        void NotifyProgress(uint fileIndex, uint fileCount, uint percent, uint remainTimes, uint speed);
         void NotifyStatus(int status);
     }
 
@@ -275,9 +275,9 @@ namespace SynergyBTLibrary
             {
                 mmListener = listener;
             }
-            void IHwObexSenderContextListener.NotifyProgress(int fileIndex, int fileCount, int precent, long remainTimes, int speed)
+            void IHwObexSenderContextListener.NotifyProgress(int fileIndex, int fileCount, int percent, long remainTimes, int speed)
             {
-                mmListener.NotifyProgress((uint)fileIndex, (uint)fileCount, (uint)precent, (uint)remainTimes, (uint)speed);
+                mmListener.NotifyProgress((uint)fileIndex, (uint)fileCount, (uint)percent, (uint)remainTimes, (uint)speed);
             }
         }
 
@@ -289,15 +289,15 @@ namespace SynergyBTLibrary
                 mmListener = listener;
             }
 
-            void IBluetoothObexReceiveListener.NotifyProgress(int fileIndex, int filecount, int precent, long remainTimes, int speed)
+            void IBluetoothObexReceiveListener.NotifyProgress(int fileIndex, int fileCount, int percent, long remainTimes, int speed)
             {
-                mmListener.NotifyProgress((uint)fileIndex, (uint)filecount, (uint)precent, (uint)remainTimes, (uint)speed);
+                mmListener.NotifyProgress((uint)fileIndex, (uint)fileCount, (uint)percent, (uint)remainTimes, (uint)speed);
             }
 
-            bool IBluetoothObexReceiveListener.OnFileReceiveStart(string remountDeviceName, int fileCount, int fileIndex, string fileName, long fileSize, out Stream fileIOStream)
+            bool IBluetoothObexReceiveListener.OnFileReceiveStart(string remoteDeviceName, int fileCount, int fileIndex, string fileName, long fileSize, out Stream fileIOStream)
             {
                 BluetoothDeviceSummary deviceSummary = default(BluetoothDeviceSummary);
-                deviceSummary.strDevName = remountDeviceName;
+                deviceSummary.strDevName = remoteDeviceName;
                 BluetoothTransFileInfo fileInfo = default(BluetoothTransFileInfo);
                 fileInfo.fileName = fileName;
                 fileInfo.size = (uint)fileSize;

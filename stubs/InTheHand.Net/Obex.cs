@@ -17,12 +17,12 @@ namespace InTheHand.Net
 
     public interface IHwObexSenderContextListener
     {
-        void NotifyProgress(int fileIndex, int fileCount, int precent, long remainTimes, int speed);
+        void NotifyProgress(int fileIndex, int fileCount, int percent, long remainTimes, int speed);
     }
 
     public interface IBluetoothObexReceiveListener
     {
-        void NotifyProgress(int fileIndex, int fileCount, int precent, long remainTimes, int speed);
+        void NotifyProgress(int fileIndex, int fileCount, int percent, long remainTimes, int speed);
         bool OnFileReceiveStart(string remoteName, int fileCount, int fileIndex, string fileName, long fileSize, out Stream fileIOStream);
         void OnFileReceiveEnd(bool isSuccess, Stream fileIOStream);
     }
