@@ -133,14 +133,14 @@ namespace SynergyBTLibrary
 
         }
 
-        private void sendFile(Object mFiles)
+        private void sendFile(Object files)
         {
             Trace.WriteLine("BluetoothFileTransfer sendFile thread IN");
             HwObexSenderContext context = mSenderContext;
             int retCode = (int)FileTransMsg.ERR_NO_SEND_CONTEXT;
             if (context != null)
             {
-                retCode = context.StartSend(new HwObexSenderContextListenerImp(mSendListener), new List<string>((string[])mFiles));
+                retCode = context.StartSend(new HwObexSenderContextListenerImp(mSendListener), new List<string>((string[])files));
                 Disconnect();
             }
             mSendListener.NotifyStatus(retCode);
@@ -270,28 +270,28 @@ namespace SynergyBTLibrary
 
         private class HwObexSenderContextListenerImp : IHwObexSenderContextListener
         {
-            IBluetoothTransProgressListener mmListener = null;
+            IBluetoothTransProgressListener mListener = null;
             public HwObexSenderContextListenerImp(IBluetoothTransProgressListener listener)
             {
-                mmListener = listener;
+                mListener = listener;
             }
             void IHwObexSenderContextListener.NotifyProgress(int fileIndex, int fileCount, int percent, long remainTimes, int speed)
             {
-                mmListener.NotifyProgress((uint)fileIndex, (uint)fileCount, (uint)percent, (uint)remainTimes, (uint)speed);
+                mListener.NotifyProgress((uint)fileIndex, (uint)fileCount, (uint)percent, (uint)remainTimes, (uint)speed);
             }
         }
 
         private class BluetoothObexReceiveListenerImp : IBluetoothObexReceiveListener
         {
-            IBluetoothTransReceiveListener mmListener = null;
+            IBluetoothTransReceiveListener mListener = null;
             public BluetoothObexReceiveListenerImp(IBluetoothTransReceiveListener listener)
             {
-                mmListener = listener;
+                mListener = listener;
             }
 
             void IBluetoothObexReceiveListener.NotifyProgress(int fileIndex, int fileCount, int percent, long remainTimes, int speed)
             {
-                mmListener.NotifyProgress((uint)fileIndex, (uint)fileCount, (uint)percent, (uint)remainTimes, (uint)speed);
+                mListener.NotifyProgress((uint)fileIndex, (uint)fileCount, (uint)percent, (uint)remainTimes, (uint)speed);
             }
 
             bool IBluetoothObexReceiveListener.OnFileReceiveStart(string remoteDeviceName, int fileCount, int fileIndex, string fileName, long fileSize, out Stream fileIOStream)
@@ -303,13 +303,13 @@ namespace SynergyBTLibrary
                 fileInfo.size = (uint)fileSize;
                 if (fileIndex == 0)
                 {
-                    if (!mmListener.RequestReceive(deviceSummary, fileCount, fileInfo))
+                    if (!mListener.RequestReceive(deviceSummary, fileCount, fileInfo))
                     {
                         fileIOStream = null;
                         return false;
                     }
                 }
-                mmListener.NotifyFileRecieve(deviceSummary, fileIndex, fileCount, ref fileInfo);
+                mListener.NotifyFileRecieve(deviceSummary, fileIndex, fileCount, ref fileInfo);
                 if (string.IsNullOrWhiteSpace(fileInfo.saveFilePath))
                 {
                     string msg = "Save Path is empty" + Environment.NewLine;
