@@ -315,8 +315,7 @@ namespace SynergyBTLibrary
             lock (mBluetoothRegedit)
             {
                 Trace.WriteLine("BTDiscoverer Pair IN ");
-                int result = (int)PairBTMsg.PAIR_BT_SUCCESS;
-                result = DoPair(deviceSummary);
+                int result = DoPair(deviceSummary);
                 Trace.WriteLine("BTDiscoverer Pair OUT with" + result);
                 return result;
             }

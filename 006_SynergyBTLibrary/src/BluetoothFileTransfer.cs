@@ -312,16 +312,14 @@ namespace SynergyBTLibrary
                 mListener.NotifyFileRecieve(deviceSummary, fileIndex, fileCount, ref fileInfo);
                 if (string.IsNullOrWhiteSpace(fileInfo.saveFilePath))
                 {
-                    string msg = "Save Path is empty" + Environment.NewLine;
-                    File.AppendAllText(RECEIVE_LOG_PATH, msg);
+                    File.AppendAllText(RECEIVE_LOG_PATH, "Save Path is empty" + Environment.NewLine);
                     fileIOStream = null;
                     return false;
                 }
                 Regex regex = new Regex("^([a-zA-Z]:\\\\)[^\\/\\:\\*\\?\\\"\\<\\>\\|\\,]+\\.[a-zA-Z0-9]+$");
                 if (!regex.Match(fileInfo.saveFilePath).Success)
                 {
-                    string msg = "Save Path not match" + Environment.NewLine;
-                    File.AppendAllText(RECEIVE_LOG_PATH, msg);
+                    File.AppendAllText(RECEIVE_LOG_PATH, "Save Path not match" + Environment.NewLine);
                     fileIOStream = null;
                     return false;
                 }
