@@ -143,7 +143,7 @@ namespace SynergyBTLibrary
                 {
                     return;
                 }
-                List<BluetoothDeviceInfo> matchDevices = FiltrateDevice(e.Devices);
+                List<BluetoothDeviceInfo> matchDevices = FilterDevices(e.Devices);
                 foreach (BluetoothDeviceSummary devSummary in MapBluetoothDeviceInfo2Summary(matchDevices))
                 {
                     if (!mBTDevices.Contains(devSummary))
@@ -182,7 +182,7 @@ namespace SynergyBTLibrary
             return false;
         }
 
-        private List<BluetoothDeviceInfo> FiltrateDevice(BluetoothDeviceInfo[] allDevices)
+        private List<BluetoothDeviceInfo> FilterDevices(BluetoothDeviceInfo[] allDevices)
         {             
             List<BluetoothDeviceInfo> matchDevices = new List<BluetoothDeviceInfo>();
             foreach (BluetoothDeviceInfo currDevice in allDevices)

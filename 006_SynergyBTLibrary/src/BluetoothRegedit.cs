@@ -16,7 +16,7 @@ namespace SynergyBTLibrary
         private BluetoothWin32Authentication mAuth = null;
         private EventHandler<BluetoothWin32AuthenticationEventArgs> mHandler = null;
 
-        private void HandleRequests(Object that, BluetoothWin32AuthenticationEventArgs e)
+        private void HandleRequests(Object sender, BluetoothWin32AuthenticationEventArgs e)
         {
             try
             {
