@@ -64,25 +64,25 @@ namespace SynergyBTLibrary
                 mLogImp = logImp;
                 Trace.Listeners.Add(new InfoTraceListener(logImp));
             }
-            InitialException();
+            HookUnhandledException();
         }
 
-        private void InitialException()
+        private void HookUnhandledException()
         {
             AppDomain.CurrentDomain.UnhandledException += new UnhandledExceptionEventHandler(CurrentDomain_UnhandledException);
         }
 
         void CurrentDomain_UnhandledException(object sender, UnhandledExceptionEventArgs e)
         {
-            Exception exce = (Exception)e.ExceptionObject;
+            Exception exception = (Exception)e.ExceptionObject;
             if (null != mLogImp)
             {
                 mLogImp.Error("Bluetooth File Transfer UnhandledException!!");
-                mLogImp.Error(exce.ToString());
+                mLogImp.Error(exception.ToString());
             }
             else
             {
-                Trace.TraceError(exce.ToString());
+                Trace.TraceError(exception.ToString());
                 Trace.Flush();
             }
         }
