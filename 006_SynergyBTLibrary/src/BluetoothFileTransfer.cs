@@ -21,7 +21,7 @@ namespace SynergyBTLibrary
 
     public interface IBluetoothTransProgressListener
     {
-        void NotifyProgress(uint fileIndex, uint fileCount, uint precent, uint remainTimes, uint speed);
+        void NotifyProgress(uint fileIndex, uint fileCount, uint percent, uint remainTimes, uint speed);
         void NotifyStatus(int status);
     }
 
@@ -133,14 +133,14 @@ namespace SynergyBTLibrary
 
         }
 
-        private void sendFile(Object mFiles)
+        private void sendFile(Object files)
         {
             Trace.WriteLine("BluetoothFileTransfer sendFile thread IN");
             HwObexSenderContext context = mSenderContext;
             int retCode = (int)FileTransMsg.ERR_NO_SEND_CONTEXT;
             if (context != null)
             {
-                retCode = context.StartSend(new HwObexSenderContextListenerImp(mSendListener), new List<string>((string[])mFiles));
+                retCode = context.StartSend(new HwObexSenderContextListenerImp(mSendListener), new List<string>((string[])files));
                 Disconnect();
             }
             mSendListener.NotifyStatus(retCode);
@@ -270,58 +270,56 @@ namespace SynergyBTLibrary
 
         private class HwObexSenderContextListenerImp : IHwObexSenderContextListener
         {
-            IBluetoothTransProgressListener mmListener = null;
+            IBluetoothTransProgressListener mListener = null;
             public HwObexSenderContextListenerImp(IBluetoothTransProgressListener listener)
             {
-                mmListener = listener;
+                mListener = listener;
             }
-            void IHwObexSenderContextListener.NotifyProgress(int fileIndex, int fileCount, int precent, long remainTimes, int speed)
+            void IHwObexSenderContextListener.NotifyProgress(int fileIndex, int fileCount, int percent, long remainTimes, int speed)
             {
-                mmListener.NotifyProgress((uint)fileIndex, (uint)fileCount, (uint)precent, (uint)remainTimes, (uint)speed);
+                mListener.NotifyProgress((uint)fileIndex, (uint)fileCount, (uint)percent, (uint)remainTimes, (uint)speed);
             }
         }
 
         private class BluetoothObexReceiveListenerImp : IBluetoothObexReceiveListener
         {
-            IBluetoothTransReceiveListener mmListener = null;
+            IBluetoothTransReceiveListener mListener = null;
             public BluetoothObexReceiveListenerImp(IBluetoothTransReceiveListener listener)
             {
-                mmListener = listener;
+                mListener = listener;
             }
 
-            void IBluetoothObexReceiveListener.NotifyProgress(int fileIndex, int filecount, int precent, long remainTimes, int speed)
+            void IBluetoothObexReceiveListener.NotifyProgress(int fileIndex, int fileCount, int percent, long remainTimes, int speed)
             {
-                mmListener.NotifyProgress((uint)fileIndex, (uint)filecount, (uint)precent, (uint)remainTimes, (uint)speed);
+                mListener.NotifyProgress((uint)fileIndex, (uint)fileCount, (uint)percent, (uint)remainTimes, (uint)speed);
             }
 
-            bool IBluetoothObexReceiveListener.OnFileReceiveStart(string remountDeviceName, int fileCount, int fileIndex, string fileName, long fileSize, out Stream fileIOStream)
+            bool IBluetoothObexReceiveListener.OnFileReceiveStart(string remoteDeviceName, int fileCount, int fileIndex, string fileName, long fileSize, out Stream fileIOStream)
             {
                 BluetoothDeviceSummary deviceSummary = default(BluetoothDeviceSummary);
-                deviceSummary.strDevName = remountDeviceName;
+                deviceSummary.strDevName = remoteDeviceName;
                 BluetoothTransFileInfo fileInfo = default(BluetoothTransFileInfo);
                 fileInfo.fileName = fileName;
                 fileInfo.size = (uint)fileSize;
                 if (fileIndex == 0)
                 {
-                    if (!mmListener.RequestReceive(deviceSummary, fileCount, fileInfo))
+                    if (!mListener.RequestReceive(deviceSummary, fileCount, fileInfo))
                     {
                         fileIOStream = null;
                         return false;
                     }
                 }
-                mmListener.NotifyFileRecieve(deviceSummary, fileIndex, fileCount, ref fileInfo);
+                mListener.NotifyFileRecieve(deviceSummary, fileIndex, fileCount, ref fileInfo);
                 if (string.IsNullOrWhiteSpace(fileInfo.saveFilePath))
                 {
-                    string msg = "Save Path is empty" + Environment.NewLine;
-                    File.AppendAllText(RECEIVE_LOG_PATH, msg);
+                    File.AppendAllText(RECEIVE_LOG_PATH, "Save Path is empty" + Environment.NewLine);
                     fileIOStream = null;
                     return false;
                 }
                 Regex regex = new Regex("^([a-zA-Z]:\\\\)[^\\/\\:\\*\\?\\\"\\<\\>\\|\\,]+\\.[a-zA-Z0-9]+$");
                 if (!regex.Match(fileInfo.saveFilePath).Success)
                 {
-                    string msg = "Save Path not match" + Environment.NewLine;
-                    File.AppendAllText(RECEIVE_LOG_PATH, msg);
+                    File.AppendAllText(RECEIVE_LOG_PATH, "Save Path not match" + Environment.NewLine);
                     fileIOStream = null;
                     return false;
                 }
