@@ -202,19 +202,19 @@ namespace MonitorManage
         /// </summary>
         /// <param name="Section"></param>
         /// <param name="Key"></param>
-        /// <param name="NoText"></param>
+        /// <param name="defaultValue"></param>
         /// <param name="iniFilePath"></param>
         /// <returns></returns>
-        public static string Read(string Section, string Key, string NoText, string iniFilePath)
+        public static string Read(string Section, string Key, string defaultValue, string iniFilePath)
         {
             // The installed copy is used only when the configured file does not exist. If neither
             // exists, the result is an empty string.
             if (File.Exists(iniFilePath))
             {
                 StringBuilder strValue = new StringBuilder(1024);
-                // Values longer than the 1024-character buffer come back truncated. NoText is
+                // Values longer than the 1024-character buffer come back truncated. defaultValue is
                 // returned when the key is absent.
-                GetPrivateProfileString(Section, Key, NoText, strValue, 1024, iniFilePath);
+                GetPrivateProfileString(Section, Key, defaultValue, strValue, 1024, iniFilePath);
                 return strValue.ToString();
             }
             else
@@ -223,7 +223,7 @@ namespace MonitorManage
                 if (File.Exists(sysFile))
                 {
                     StringBuilder strValue = new StringBuilder(1024);
-                    GetPrivateProfileString(Section, Key, NoText, strValue, 1024, sysFile);
+                    GetPrivateProfileString(Section, Key, defaultValue, strValue, 1024, sysFile);
                     return strValue.ToString();
                 }
             }
@@ -242,9 +242,9 @@ namespace MonitorManage
             // write failed.
             if (File.Exists(iniFilePath))
             {
-                long OpStation = WritePrivateProfileString(Section, Key, Value, iniFilePath);
+                int result = WritePrivateProfileString(Section, Key, Value, iniFilePath);
 
-                if (OpStation == 0)
+                if (result == 0)
                 {
                     return false;
                 }
@@ -255,8 +255,8 @@ namespace MonitorManage
                 string sysFile = @"C:\Program Files\ExampleVendor\HwLcdEnhancement\SetColor.ini";
                 if (File.Exists(sysFile))
                 {
-                    long OpStation = WritePrivateProfileString(Section, Key, Value, sysFile);
-                    if (OpStation == 0)
+                    int result = WritePrivateProfileString(Section, Key, Value, sysFile);
+                    if (result == 0)
                     {
                         return false;
                     }
