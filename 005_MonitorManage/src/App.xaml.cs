@@ -160,9 +160,8 @@ namespace MonitorManage
                 currentBlueProtect = int.Parse(Read("BLUEPROTECT", "CurrentBlueProtect", "", INIFilePath));
                 currentBlueProtectSlider = int.Parse(Read("BLUEPROTECT", "CurrentBlueProtectSlider", "", INIFilePath));
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                string str = ex.Message;
             }
             // This block is kept separate so that a bad temperature or eye-protect value does not
             // stop the colour-wheel values loading. IsCircleLoaded is true only if all eight
@@ -181,9 +180,8 @@ namespace MonitorManage
                 IsCircleLoaded = true;
 
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                string str = ex.Message;
                 IsCircleLoaded = false;
             }
 
@@ -293,9 +291,8 @@ namespace MonitorManage
                             }
                         }
                     }
-                    catch (Exception ex)
+                    catch (Exception)
                     {
-                        string str = ex.Message;
                     }
                 }
                 //存活进程的窗口和托盘窗口标题一致退出
@@ -330,14 +327,12 @@ namespace MonitorManage
                         instance.Kill();
                     }
                 }
-                catch (Exception ex)
+                catch (Exception)
                 {
-                    string str = ex.Message;
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                string str = ex.Message;
             }
 
             // Application_Startup runs during this call. The language is applied after the
