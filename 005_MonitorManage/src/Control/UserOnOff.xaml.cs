@@ -71,8 +71,7 @@ namespace MonitorManage.Control
             // Marked handled so that parent elements do not also react to the click that toggles
             // the switch.
             args.Handled = true;
-            var ison = IsChecked;
-            IsChecked = !ison;
+            IsChecked = !IsChecked;
             base.OnMouseLeftButtonUp(args);
         }
     }

@@ -199,8 +199,7 @@ namespace MonitorManage.Control
         {
             // Marked handled so the release does not bubble to parent elements.
             args.Handled = true;
-            var ison = IsChecked;
-            IsChecked = !ison;
+            IsChecked = !IsChecked;
 
             if (IsChecked == true)
             {//开
