@@ -339,7 +339,7 @@ namespace MonitorManage
             // settings are read.
             base.OnStartup(e);
 
-            LanguageChange.changeLanguage(this);
+            LanguageChange.ChangeLanguage(this);
         }
 
         /// <summary>

@@ -50,7 +50,7 @@ namespace MonitorManage.Control
                     Open(this, new RoutedEventArgs());
                 }
                 // A resource reference, so the label follows a later dictionary swap made by
-                // changeLanguage.
+                // ChangeLanguage.
                 lblName.SetResourceReference(ContentControl.ContentProperty, "Open");
                 imgBg.Source = new BitmapImage(new Uri(@"/MonitorManage;component/Images/switch on.png", UriKind.Relative));
             }

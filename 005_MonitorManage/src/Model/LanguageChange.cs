@@ -13,7 +13,7 @@ namespace MonitorManage.Model
     public class LanguageChange
     {
 
-        public static void changeLanguage(Application obj)
+        public static void ChangeLanguage(Application app)
         {
             string lang = GetCurrentLanguage();
             // Locales without a shipped dictionary fall back to Language/root.xaml.
@@ -26,18 +26,18 @@ namespace MonitorManage.Model
             {
                 // LoadComponent throws if the file is missing or invalid. The empty catch then
                 // leaves the current resources as they were.
-                var fileCulInfo = Application.LoadComponent(new Uri(@"Language/" + lang + @".xaml", UriKind.Relative)) as ResourceDictionary;
+                var dictionary = Application.LoadComponent(new Uri(@"Language/" + lang + @".xaml", UriKind.Relative)) as ResourceDictionary;
 
-                if (fileCulInfo != null)
+                if (dictionary != null)
                 {
                     // Clearing before Add leaves only the language dictionary merged. Any other
                     // dictionary merged into the application is removed as well.
-                    if (obj.Resources.MergedDictionaries.Count > 0)
+                    if (app.Resources.MergedDictionaries.Count > 0)
                     {
-                        obj.Resources.MergedDictionaries.Clear();
+                        app.Resources.MergedDictionaries.Clear();
                     }
 
-                    obj.Resources.MergedDictionaries.Add(fileCulInfo);
+                    app.Resources.MergedDictionaries.Add(dictionary);
                 }
             }
             catch
