@@ -42,17 +42,17 @@ namespace MonitorManage.Model
             // "255|128|0".
             jObj.IntelValue = App.CircleR.ToString() + "|" + App.CircleG.ToString() + "|" + App.CircleB.ToString();
 
-            String containerDatajson = JsonHelper.GetJson<OnStartJson>(jObj);
-            DataReportUpload(codeOnStart, containerDatajson);
-            Console.WriteLine(containerDatajson);
+            string json = JsonHelper.GetJson<OnStartJson>(jObj);
+            DataReportUpload(codeOnStart, json);
+            Console.WriteLine(json);
         }
 
         public static void DataReportEyeProtect()
         {
             EyeProtectJson jObj = new EyeProtectJson();
             jObj.EyeProtect = App.IsEnableEyeProtect;
-            String containerDatajson = JsonHelper.GetJson<EyeProtectJson>(jObj);
-            DataReportUpload(codeEyeProtect, containerDatajson);
+            string json = JsonHelper.GetJson<EyeProtectJson>(jObj);
+            DataReportUpload(codeEyeProtect, json);
         }
 
         public static void DataReportReset()
@@ -69,8 +69,8 @@ namespace MonitorManage.Model
         {
             AMDValueJson jObj = new AMDValueJson();
             jObj.AMDValue = App.CurrentTemperature.ToString();
-            String containerDatajson = JsonHelper.GetJson<AMDValueJson>(jObj);
-            DataReportUpload(codeAMDValue, containerDatajson);
+            string json = JsonHelper.GetJson<AMDValueJson>(jObj);
+            DataReportUpload(codeAMDValue, json);
         }
 
         public static void DataReportIntelValue()
@@ -79,8 +79,8 @@ namespace MonitorManage.Model
             // Uses the same "R|G|B" format as the start-up report, so both codes carry comparable
             // values.
             jObj.IntelValue = App.CircleR.ToString() + "|" + App.CircleG.ToString() + "|" + App.CircleB.ToString();
-            String containerDatajson = JsonHelper.GetJson<IntelValueJson>(jObj);
-            DataReportUpload(codeIntelValue, containerDatajson);
+            string json = JsonHelper.GetJson<IntelValueJson>(jObj);
+            DataReportUpload(codeIntelValue, json);
         }
 
         public static void DataReportIntelDefault()
