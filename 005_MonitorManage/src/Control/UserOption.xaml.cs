@@ -44,7 +44,7 @@ namespace MonitorManage.Control
         /// Set on press and cleared on leave. A selection therefore needs the press and the release
         /// to happen inside the grid.
         /// </summary>
-        private bool click_tag = false;
+        private bool isPressed = false;
 
         public UserOption()
         {
@@ -101,7 +101,7 @@ namespace MonitorManage.Control
 
         private void ContentGrid_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
-            click_tag = true;
+            isPressed = true;
         }
 
         /// <summary>
@@ -110,7 +110,7 @@ namespace MonitorManage.Control
         /// </summary>
         private void ContentGrid_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
-            if (click_tag == true)
+            if (isPressed == true)
             {
                 IsCheck = true;
             }
@@ -118,7 +118,7 @@ namespace MonitorManage.Control
 
         private void ContentGrid_MouseLeave(object sender, MouseEventArgs e)
         {
-            click_tag = false;
+            isPressed = false;
         }
 
 
