@@ -160,9 +160,8 @@ namespace MonitorManage
                 currentBlueProtect = int.Parse(Read("BLUEPROTECT", "CurrentBlueProtect", "", INIFilePath));
                 currentBlueProtectSlider = int.Parse(Read("BLUEPROTECT", "CurrentBlueProtectSlider", "", INIFilePath));
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                string str = ex.Message;
             }
             // This block is kept separate so that a bad temperature or eye-protect value does not
             // stop the colour-wheel values loading. IsCircleLoaded is true only if all eight
@@ -181,9 +180,8 @@ namespace MonitorManage
                 IsCircleLoaded = true;
 
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                string str = ex.Message;
                 IsCircleLoaded = false;
             }
 
@@ -202,19 +200,19 @@ namespace MonitorManage
         /// </summary>
         /// <param name="Section"></param>
         /// <param name="Key"></param>
-        /// <param name="NoText"></param>
+        /// <param name="defaultValue"></param>
         /// <param name="iniFilePath"></param>
         /// <returns></returns>
-        public static string Read(string Section, string Key, string NoText, string iniFilePath)
+        public static string Read(string Section, string Key, string defaultValue, string iniFilePath)
         {
             // The installed copy is used only when the configured file does not exist. If neither
             // exists, the result is an empty string.
             if (File.Exists(iniFilePath))
             {
                 StringBuilder strValue = new StringBuilder(1024);
-                // Values longer than the 1024-character buffer come back truncated. NoText is
+                // Values longer than the 1024-character buffer come back truncated. defaultValue is
                 // returned when the key is absent.
-                GetPrivateProfileString(Section, Key, NoText, strValue, 1024, iniFilePath);
+                GetPrivateProfileString(Section, Key, defaultValue, strValue, 1024, iniFilePath);
                 return strValue.ToString();
             }
             else
@@ -223,7 +221,7 @@ namespace MonitorManage
                 if (File.Exists(sysFile))
                 {
                     StringBuilder strValue = new StringBuilder(1024);
-                    GetPrivateProfileString(Section, Key, NoText, strValue, 1024, sysFile);
+                    GetPrivateProfileString(Section, Key, defaultValue, strValue, 1024, sysFile);
                     return strValue.ToString();
                 }
             }
@@ -242,9 +240,9 @@ namespace MonitorManage
             // write failed.
             if (File.Exists(iniFilePath))
             {
-                long OpStation = WritePrivateProfileString(Section, Key, Value, iniFilePath);
+                int result = WritePrivateProfileString(Section, Key, Value, iniFilePath);
 
-                if (OpStation == 0)
+                if (result == 0)
                 {
                     return false;
                 }
@@ -255,8 +253,8 @@ namespace MonitorManage
                 string sysFile = @"C:\Program Files\ExampleVendor\HwLcdEnhancement\SetColor.ini";
                 if (File.Exists(sysFile))
                 {
-                    long OpStation = WritePrivateProfileString(Section, Key, Value, sysFile);
-                    if (OpStation == 0)
+                    int result = WritePrivateProfileString(Section, Key, Value, sysFile);
+                    if (result == 0)
                     {
                         return false;
                     }
@@ -293,9 +291,8 @@ namespace MonitorManage
                             }
                         }
                     }
-                    catch (Exception ex)
+                    catch (Exception)
                     {
-                        string str = ex.Message;
                     }
                 }
                 //存活进程的窗口和托盘窗口标题一致退出
@@ -330,21 +327,19 @@ namespace MonitorManage
                         instance.Kill();
                     }
                 }
-                catch (Exception ex)
+                catch (Exception)
                 {
-                    string str = ex.Message;
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                string str = ex.Message;
             }
 
             // Application_Startup runs during this call. The language is applied after the
             // settings are read.
             base.OnStartup(e);
 
-            LanguageChange.changeLanguage(this);
+            LanguageChange.ChangeLanguage(this);
         }
 
         /// <summary>

@@ -50,7 +50,7 @@ namespace MonitorManage.Control
                     Open(this, new RoutedEventArgs());
                 }
                 // A resource reference, so the label follows a later dictionary swap made by
-                // changeLanguage.
+                // ChangeLanguage.
                 lblName.SetResourceReference(ContentControl.ContentProperty, "Open");
                 imgBg.Source = new BitmapImage(new Uri(@"/MonitorManage;component/Images/switch on.png", UriKind.Relative));
             }
@@ -71,8 +71,7 @@ namespace MonitorManage.Control
             // Marked handled so that parent elements do not also react to the click that toggles
             // the switch.
             args.Handled = true;
-            var ison = IsChecked;
-            IsChecked = !ison;
+            IsChecked = !IsChecked;
             base.OnMouseLeftButtonUp(args);
         }
     }
