@@ -281,9 +281,9 @@ namespace ScreenSnipper
                 // the live screen.
                 Hide();
 
-                string _obj = App.image_path;
-                BitmapCreator.SaveBitmapImageIntoFile(_obj, (int)x, (int)y, (int)width, (int)height);
-                LogerHelper.Debug("Capture:filename=" + _obj);
+                string imagePath = App.image_path;
+                BitmapCreator.SaveBitmapImageIntoFile(imagePath, x, y, width, height);
+                LogerHelper.Debug("Capture:filename=" + imagePath);
                 shotOk = true;
             }
             MainWindowExit();
@@ -509,8 +509,8 @@ namespace ScreenSnipper
                     int start_index = 0;
                     int end_index = fingerTrack.Count - 1;
 
-                    string _obj = App.image_path;
-                    LogerHelper.Debug("Capture: Window_MouseLeftButtonUp ,filename=" + _obj);
+                    string imagePath = App.image_path;
+                    LogerHelper.Debug("Capture: Window_MouseLeftButtonUp ,filename=" + imagePath);
 
                     System.Windows.Point _endPoint = e.GetPosition(this);
                     line.Points.Add(_endPoint);
@@ -543,7 +543,7 @@ namespace ScreenSnipper
                         }
 
                         // excessPoint (2) matches the extra slot, giving loop length + 1 points.
-                        if (Util.CalcAndSavePicture(x_coordinate, y_coordinate, end_index - start_index + excessPoint, _obj))
+                        if (Util.CalcAndSavePicture(x_coordinate, y_coordinate, end_index - start_index + excessPoint, imagePath))
                         {
                             this.Hide();
                             shotOk = true;
@@ -611,7 +611,7 @@ namespace ScreenSnipper
                                 y_coordinate[i] = (int)(controlPoints[index].Y * zoom_scale);
                             }
                         }
-                        if (Util.CalcAndSavePicture(x_coordinate, y_coordinate, end_index - start_index + controlPoints.Count, _obj))
+                        if (Util.CalcAndSavePicture(x_coordinate, y_coordinate, end_index - start_index + controlPoints.Count, imagePath))
                         {
                             this.Hide();
                             try
@@ -621,7 +621,7 @@ namespace ScreenSnipper
                             }
                             catch (Exception ex)
                             {
-                                LogerHelper.Error("arbitary screen fail1,saveName=" + _obj + ",error:" + ex.Message);
+                                LogerHelper.Error("arbitary screen fail1,saveName=" + imagePath + ",error:" + ex.Message);
                                 ResetState();
                             }
                         }
@@ -908,8 +908,8 @@ namespace ScreenSnipper
                 int start_index = 0;
                 int end_index = fingerTrack.Count - 1;
 
-                string _obj = App.image_path;
-                LogerHelper.Debug("Capture: Window_TouchUp, filename=" + _obj);
+                string imagePath = App.image_path;
+                LogerHelper.Debug("Capture: Window_TouchUp, filename=" + imagePath);
 
                 if (isDrawing && e.TouchDevice.Id == touchId)
                 {
@@ -984,9 +984,9 @@ namespace ScreenSnipper
                             y_coordinate[end_index - start_index + 1] = y_coordinate[end_index - start_index];
                         }
 
-                        Util.CalcAndSavePicture(x_coordinate, y_coordinate, end_index - start_index + 2, _obj);
+                        Util.CalcAndSavePicture(x_coordinate, y_coordinate, end_index - start_index + 2, imagePath);
                         // Success here is read from the file existing, not from the return value.
-                        if (!File.Exists(_obj))
+                        if (!File.Exists(imagePath))
                         {
                             ResetState();
                             if (totalFingers == 0)
@@ -1070,7 +1070,7 @@ namespace ScreenSnipper
                                     y_coordinate[i] = (int)(controlPoints[index].Y * zoom_scale);
                                 }
                             }
-                            if (Util.CalcAndSavePicture(x_coordinate, y_coordinate, end_index - start_index + controlPoints.Count, _obj))
+                            if (Util.CalcAndSavePicture(x_coordinate, y_coordinate, end_index - start_index + controlPoints.Count, imagePath))
                             {
                                 try
                                 {
@@ -1129,7 +1129,7 @@ namespace ScreenSnipper
                                 x_coordinate[3] = (int)(fingerTrack.Last().X * zoom_scale);
                                 y_coordinate[3] = (int)(fingerTrack[0].Y * zoom_scale);
 
-                                is_success = Util.CalcAndSavePicture(x_coordinate, y_coordinate, 4, _obj);
+                                is_success = Util.CalcAndSavePicture(x_coordinate, y_coordinate, 4, imagePath);
                             }
                             if (is_success)
                             {
