@@ -984,7 +984,7 @@ namespace ScreenSnipper
                             y_coordinate[end_index - start_index + 1] = y_coordinate[end_index - start_index];
                         }
 
-                        Util.CalcAndSavePicture(x_coordinate, y_coordinate, end_index - start_index + 2, imagePath);
+                        Util.CalcAndSavePicture(x_coordinate, y_coordinate, end_index - start_index + excessPoint, imagePath);
                         // Success here is read from the file existing, not from the return value.
                         if (!File.Exists(imagePath))
                         {
