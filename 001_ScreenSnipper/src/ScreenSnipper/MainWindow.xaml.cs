@@ -299,16 +299,16 @@ namespace ScreenSnipper
         {
             LogerHelper.Debug("MainWindowExit");
 
-            int spin = global::ScreenSnipper.Common.Win32.ShowWindow(App.foreWnd, (int)global::ScreenSnipper.Common.Const.SW_SHOW);
-            LogerHelper.Debug("ShowWindow SW_SHOW ret=" + spin);
+            int ret = global::ScreenSnipper.Common.Win32.ShowWindow(App.foreWnd, global::ScreenSnipper.Common.Const.SW_SHOW);
+            LogerHelper.Debug("ShowWindow SW_SHOW ret=" + ret);
             if (!shotOk && App.foreWnd != IntPtr.Zero)
             {
                 global::ScreenSnipper.Common.Win32.SetForegroundWindow(App.foreWnd);
 
                 this.Hide();
                 ScreenSnipper.Common.GetWndHwnd handler = new ScreenSnipper.Common.GetWndHwnd("Image viewer");
-                List<IntPtr> ptr = handler.GetHwnd();
-                foreach (IntPtr p in ptr)
+                List<IntPtr> viewerWnds = handler.GetHwnd();
+                foreach (IntPtr p in viewerWnds)
                 {
                     global::ScreenSnipper.Common.Win32.SetForegroundWindow(p);
                 }
