@@ -840,7 +840,7 @@ namespace ScreenSnipper
                             // slope, so about pi/2 (1.57) is used instead.
                             if (tempPoint.X != fingerTrack.First().X)
                             {
-                                double tempAngle = Math.Atan((tempPoint.Y - (double)fingerTrack.First().Y) / (tempPoint.X - (double)fingerTrack.First().X));
+                                double tempAngle = Math.Atan((tempPoint.Y - fingerTrack.First().Y) / (tempPoint.X - fingerTrack.First().X));
                                 angle.Add(tempAngle);
                             }
                             else
@@ -850,7 +850,7 @@ namespace ScreenSnipper
 
                             if (tempPoint.X != fingerTrack[fingerTrack.Count - 2].X)
                             {
-                                double tempAngle = Math.Atan((tempPoint.Y - (double)fingerTrack[fingerTrack.Count - 2].Y) / (tempPoint.X - (double)fingerTrack[fingerTrack.Count - 2].X));
+                                double tempAngle = Math.Atan((tempPoint.Y - fingerTrack[fingerTrack.Count - 2].Y) / (tempPoint.X - fingerTrack[fingerTrack.Count - 2].X));
                                 // Atan gives -pi/2..pi/2. Negative results are moved up by about
                                 // pi so the direction lies in 0..pi, and a flat step after a steep
                                 // one is taken as about pi, keeping the turn continuous.
@@ -1290,7 +1290,7 @@ namespace ScreenSnipper
         public void ShowWindowSnipper()
         {
             this.rectMask.StrokeThickness = 0;
-            System.Windows.Point point = new System.Windows.Point((float)screen_width / zoom_scale / 2, (float)screen_height / zoom_scale / 2);
+            System.Windows.Point point = new System.Windows.Point(screen_width / zoom_scale / 2, screen_height / zoom_scale / 2);
             this.ctlSnipper.Visibility = Visibility.Visible;
             IntPtr parent = new WindowInteropHelper(Global_MainWindow).Handle;
             IntPtr hWnd = global::ScreenSnipper.Common.Win32.GetWindowFromPoint((int)Math.Round(point.X * dpi_x_scale), (int)Math.Round(point.Y * dpi_y_scale), parent, true, false);
