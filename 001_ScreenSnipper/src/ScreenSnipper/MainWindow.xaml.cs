@@ -229,8 +229,7 @@ namespace ScreenSnipper
             // all-zero input the inner figure is empty and the whole window is masked.
             string data = String.Format("M{0},{1} L{2},{3} {4},{5} {6},{7} z M{8},{9} L{10},{11} {12},{13} {14},{15} z", left, top, left, bottom, right, bottom, right, top,
                 0, 0, wid, 0, wid, het, 0, het);
-            Geometry geo = Geometry.Parse(data);
-            this.rectMask.Data = geo;
+            this.rectMask.Data = Geometry.Parse(data);
         }
 
         /// <summary>
@@ -562,7 +561,6 @@ namespace ScreenSnipper
                         int vib_start = 1;
                         int vib_end = end_index - 1;
                         int index = 0;
-                        index = 0;
                         for (; index < fingerTrack.Count / 2; ++index)
                         {
                             if ((Math.Abs(fingerTrack[index].X - fingerTrack[0].X) <= 30) &&
@@ -1025,7 +1023,6 @@ namespace ScreenSnipper
                             int vib_start = 1;
                             int vib_end = end_index - 1;
                             int index = 0;
-                            index = 0;
                             for (; index < fingerTrack.Count / 2; ++index)
                             {
                                 if ((Math.Abs(fingerTrack[index].X - fingerTrack[0].X) <= 30) &&
@@ -1204,8 +1201,7 @@ namespace ScreenSnipper
 
         private void SetCtlSnipper(double left, double top, double width, double height)
         {
-            string _msg = left.ToString() + "," + top.ToString() + "," + width.ToString() + "," + height.ToString();
-            LogerHelper.Debug("snipper shape is" + _msg);
+            LogerHelper.Debug("snipper shape is" + left.ToString() + "," + top.ToString() + "," + width.ToString() + "," + height.ToString());
             this.ctlSnipper.Margin = new Thickness(left, top, 0, 0);
             this.ctlSnipper.Width = width;
             this.ctlSnipper.Height = height;
