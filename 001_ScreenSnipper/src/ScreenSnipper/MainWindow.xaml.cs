@@ -54,7 +54,7 @@ namespace ScreenSnipper
         private bool addFlash = true;
         private bool snipper_tag = false;
         private int excessPoint = 2;
-        private int _Step = 2000;
+        private int loopCheckCount = 2000;
         private bool picIsUsing = false;
 
         private System.Windows.Point snipper_start;
@@ -693,10 +693,10 @@ namespace ScreenSnipper
                     System.Windows.Point tempPoint = e.GetPosition(this);
                     fingerTrack.Add(tempPoint);
                     int lineCount = line.Points.Count();
-                    // Past _Step points the stroke is checked for a loop. If one is found the
-                    // stroke is thrown away and this move ends there, otherwise the limit grows by
-                    // 500, so a very long stroke keeps being rechecked.
-                    if (lineCount > _Step)
+                    // Past loopCheckCount points the stroke is checked for a loop. If one is found
+                    // the stroke is thrown away and this move ends there, otherwise the limit grows
+                    // by 500, so a very long stroke keeps being rechecked.
+                    if (lineCount > loopCheckCount)
                     {
                         int start_index = 0;
                         int end_index = 0;
@@ -707,7 +707,7 @@ namespace ScreenSnipper
                         }              
                         else
                         {
-                            _Step += 500;
+                            loopCheckCount += 500;
                         }
                     }
                     line.Points.Add(tempPoint);
@@ -812,7 +812,7 @@ namespace ScreenSnipper
                         }));
 
                         int lineCount = line.Points.Count();
-                        if (lineCount > _Step)
+                        if (lineCount > loopCheckCount)
                         {
                             int start_index = 0;
                             int end_index = 0;
@@ -822,7 +822,7 @@ namespace ScreenSnipper
                             }
                             else
                             {
-                                _Step += 500;
+                                loopCheckCount += 500;
                             }
                         }
 
