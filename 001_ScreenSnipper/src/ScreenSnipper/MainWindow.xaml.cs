@@ -52,7 +52,7 @@ namespace ScreenSnipper
         private bool shotOk = false;
         private bool fingerWhenArbitary = false;
         private bool addFlash = true;
-        private bool snipper_tag = false;
+        private bool isDraggingRect = false;
         private int excessPoint = 2;
         private int loopCheckCount = 2000;
         private bool picIsUsing = false;
@@ -452,7 +452,7 @@ namespace ScreenSnipper
                 this.rectMask.StrokeThickness = 0;
 
                 this.CaptureMouse();
-                this.snipper_tag = true;
+                this.isDraggingRect = true;
                 this.snipper_start = e.GetPosition(this);
 
                 this.InitCtlSnipper();
@@ -646,11 +646,11 @@ namespace ScreenSnipper
             }
 
             // Set only in RECTANGLE mode by a left press; the dragged rectangle is saved on release.
-            if (snipper_tag == true)
+            if (isDraggingRect)
             {
                 this.Capture(ctlSnipper.Margin.Left, ctlSnipper.Margin.Top, ctlSnipper.Width, ctlSnipper.Height);
                 shotOk = true;
-                snipper_tag = false;
+                isDraggingRect = false;
                 this.SetMask(0, 0, 0, 0);
                 this.InitCtlSnipper();
                 this.rectMask.StrokeThickness = 1;
@@ -665,7 +665,7 @@ namespace ScreenSnipper
             if (IsHintExist()) return;
             if (App.capture_type == App.CAPTURE_TYPE.RECTANGLE)
             {
-                if (snipper_tag)
+                if (isDraggingRect)
                 {
                     System.Windows.Point pt = e.GetPosition(this);
 
