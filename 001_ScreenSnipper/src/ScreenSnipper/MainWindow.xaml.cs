@@ -939,8 +939,8 @@ namespace ScreenSnipper
                         {
                             rect = new Rect(width - 55 * dpi_x_scale, 0, 55 * dpi_x_scale, 55 * dpi_y_scale);
                         }
-                        Point dirac = new Point(_endPoint.X * zoom_scale, _endPoint.Y * zoom_scale);
-                        if (!rect.Contains(dirac))
+                        Point tapPoint = new Point(_endPoint.X * zoom_scale, _endPoint.Y * zoom_scale);
+                        if (!rect.Contains(tapPoint))
                         {
                             try
                             {
@@ -1094,10 +1094,10 @@ namespace ScreenSnipper
                             LogerHelper.Debug("IsRectangle");
 
                             IntPtr hwnd = new WindowInteropHelper(this).Handle;
-                            IntPtr ptr = IntPtr.Zero;
+                            IntPtr lineWnd = IntPtr.Zero;
                             try
                             {
-                                ptr = global::ScreenSnipper.Common.Win32.GetNearWindowFromLine((int)(fingerTrack.First().X * dpi_x_scale), (int)(fingerTrack.First().Y * dpi_y_scale),
+                                lineWnd = global::ScreenSnipper.Common.Win32.GetNearWindowFromLine((int)(fingerTrack.First().X * dpi_x_scale), (int)(fingerTrack.First().Y * dpi_y_scale),
                                     (int)(fingerTrack.Last().X * dpi_x_scale), (int)(fingerTrack.Last().Y * dpi_y_scale), hwnd);
                             }
                             catch (Exception ex)
@@ -1107,9 +1107,9 @@ namespace ScreenSnipper
                                 return;
                             }
                             bool is_success = false;
-                            if (ptr != IntPtr.Zero)
+                            if (lineWnd != IntPtr.Zero)
                             {
-                                DrawWindowEdge(ptr);
+                                DrawWindowEdge(lineWnd);
                                 this.Capture(this.ctlSnipper.Margin.Left, this.ctlSnipper.Margin.Top, this.ctlSnipper.Width, this.ctlSnipper.Height);
                                 shotOk = true;
                             }
