@@ -221,14 +221,14 @@ namespace ScreenSnipper
                 bottom = (int)Math.Round(Height);
             }
 
-            int wid = (int)Math.Round(this.Width);
-            int het = (int)Math.Round(this.Height);
+            int winWidth = (int)Math.Round(this.Width);
+            int winHeight = (int)Math.Round(this.Height);
 
             // The even-odd fill rule of path mini-language leaves the inner rectangle as a hole in
             // the full-window rectangle, so only the area outside the selection is darkened. With
             // all-zero input the inner figure is empty and the whole window is masked.
             string data = String.Format("M{0},{1} L{2},{3} {4},{5} {6},{7} z M{8},{9} L{10},{11} {12},{13} {14},{15} z", left, top, left, bottom, right, bottom, right, top,
-                0, 0, wid, 0, wid, het, 0, het);
+                0, 0, winWidth, 0, winWidth, winHeight, 0, winHeight);
             this.rectMask.Data = Geometry.Parse(data);
         }
 
@@ -1241,11 +1241,11 @@ namespace ScreenSnipper
         /// </summary>
         private bool IfFlash(Point point)
         {
-            bool isChanged = false;
+            bool hintVisible = false;
             Rect hintRect;
             if (this.touchHint.Visibility == Visibility.Visible)
             {
-                isChanged = true;
+                hintVisible = true;
                 double left = (screen_width / zoom_scale - this.touchHint.Width) / 2;
                 double top = (screen_height / zoom_scale - this.touchHint.Height) / 2;
                 hintRect = new Rect(left, top, touchHint.wholeHint.ActualWidth, touchHint.wholeHint.ActualHeight);
@@ -1253,7 +1253,7 @@ namespace ScreenSnipper
             }
             else if (this.trifingerTip.Visibility == Visibility.Visible)
             {
-                isChanged = true;
+                hintVisible = true;
                 double left = (screen_width / zoom_scale - this.trifingerTip.Width) / 2;
                 double top = (screen_height / zoom_scale - this.trifingerTip.Height) / 2;
                 hintRect = new Rect(left, top, trifingerTip.wholeHint.ActualWidth, trifingerTip.wholeHint.ActualHeight);
@@ -1261,14 +1261,14 @@ namespace ScreenSnipper
             }
             else if (this.unTouchTip.Visibility == Visibility.Visible)
             {
-                isChanged = true;
+                hintVisible = true;
                 double left = (screen_width / zoom_scale - this.unTouchTip.Width - 20);
                 double top = (screen_height / zoom_scale - this.unTouchTip.Height - 20);
                 hintRect = new Rect(left, top, unTouchTip.wholeHint.ActualWidth, unTouchTip.wholeHint.ActualHeight);
                 FlashHint(point, hintRect, unTouchTip);
             }
 
-            return isChanged;
+            return hintVisible;
         }
 
         private bool IsHintExist()
