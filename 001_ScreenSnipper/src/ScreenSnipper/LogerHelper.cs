@@ -9,7 +9,7 @@ namespace ScreenSnipper
     public sealed class LogerHelper
     {
         [DllImport("LogHelper.dll")]
-        extern static void LogMessage(LOG_MESSAGE_LEVEL reply_event, [MarshalAs((UnmanagedType.LPWStr))] string message);
+        extern static void LogMessage(LOG_MESSAGE_LEVEL level, [MarshalAs(UnmanagedType.LPWStr)] string message);
         private LogerHelper()
         { }
         public static void Debug(string message)
@@ -34,8 +34,7 @@ namespace ScreenSnipper
             // caller. Calling this from any other depth would log the wrong method.
             StackTrace st = new StackTrace();
             StackFrame sf = st.GetFrame(2);
-            MethodBase mb = sf.GetMethod();
-            return mb;
+            return sf.GetMethod();
         }
     }
 }
