@@ -74,7 +74,7 @@ namespace ScreenSnipper
             DorviTec.CPPDLL.RegisterCrashHandler(true, false, 1);
 
             //加载c++日志模块
-            Util.InitCpluLogger();
+            Util.InitCppLogger();
 
             //注册异常处理事件
             DispatcherUnhandledException += new System.Windows.Threading.DispatcherUnhandledExceptionEventHandler(App_DispatcherUnhandledException);

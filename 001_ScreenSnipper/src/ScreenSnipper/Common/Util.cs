@@ -22,7 +22,7 @@ namespace ScreenSnipper.Common
         /// <summary>
         /// Loads the native logger (LogHelper.dll beside the program) that LogerHelper calls.
         /// </summary>
-        public static void InitCpluLogger()
+        public static void InitCppLogger()
         {
             LoadLibrary(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "LogHelper.dll"));
         }
