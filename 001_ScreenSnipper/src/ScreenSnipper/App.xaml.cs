@@ -102,7 +102,7 @@ namespace ScreenSnipper
 
             for (int i = 0; i < e.Args.Length; i++)
             {
-                LogerHelper.Debug("e.Args[i]=" + e.Args[i].ToString());
+                LogerHelper.Debug("e.Args[i]=" + e.Args[i]);
             }
 
             // With two arguments, the first is the mode switch and the second is the image path.
