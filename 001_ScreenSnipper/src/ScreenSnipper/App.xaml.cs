@@ -270,7 +270,7 @@ namespace ScreenSnipper
 
                 // The foreground window is hidden so the capture window is not covered. foreWnd
                 // keeps the hidden window's handle.
-                int ret = Common.Win32.ShowWindow(foreWnd, (int)Common.Win32.WINDOWPOS.SW_HIDE);
+                int ret = Common.Win32.ShowWindow(foreWnd, (int)Common.Win32.ShowWindowCommand.SW_HIDE);
                 LogerHelper.Debug("ShowWindow SW_HIDE ret=" + ret.ToString());
             }
             else

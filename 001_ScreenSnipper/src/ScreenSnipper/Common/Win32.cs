@@ -41,7 +41,7 @@ namespace ScreenSnipper.Common
 
     public static class Win32
     {
-        public enum WINDOWPOS
+        public enum ShowWindowCommand
         {
             SW_HIDE = 0
         }
