@@ -74,7 +74,7 @@ namespace ScreenSnipper
             DorviTec.CPPDLL.RegisterCrashHandler(true, false, 1);
 
             //加载c++日志模块
-            Util.InitCpluLogger();
+            Util.InitCppLogger();
 
             //注册异常处理事件
             DispatcherUnhandledException += new System.Windows.Threading.DispatcherUnhandledExceptionEventHandler(App_DispatcherUnhandledException);
@@ -102,7 +102,7 @@ namespace ScreenSnipper
 
             for (int i = 0; i < e.Args.Length; i++)
             {
-                LogerHelper.Debug("e.Args[i]=" + e.Args[i].ToString());
+                LogerHelper.Debug("e.Args[i]=" + e.Args[i]);
             }
 
             // With two arguments, the first is the mode switch and the second is the image path.
@@ -270,7 +270,7 @@ namespace ScreenSnipper
 
                 // The foreground window is hidden so the capture window is not covered. foreWnd
                 // keeps the hidden window's handle.
-                int ret = Common.Win32.ShowWindow(foreWnd, (int)Common.Win32.WINDOWPOS.SW_HIDE);
+                int ret = Common.Win32.ShowWindow(foreWnd, (int)Common.Win32.ShowWindowCommand.SW_HIDE);
                 LogerHelper.Debug("ShowWindow SW_HIDE ret=" + ret.ToString());
             }
             else

@@ -52,9 +52,9 @@ namespace ScreenSnipper
         private bool shotOk = false;
         private bool fingerWhenArbitary = false;
         private bool addFlash = true;
-        private bool snipper_tag = false;
+        private bool isDraggingRect = false;
         private int excessPoint = 2;
-        private int _Step = 2000;
+        private int loopCheckCount = 2000;
         private bool picIsUsing = false;
 
         private System.Windows.Point snipper_start;
@@ -221,16 +221,15 @@ namespace ScreenSnipper
                 bottom = (int)Math.Round(Height);
             }
 
-            int wid = (int)Math.Round(this.Width);
-            int het = (int)Math.Round(this.Height);
+            int winWidth = (int)Math.Round(this.Width);
+            int winHeight = (int)Math.Round(this.Height);
 
             // The even-odd fill rule of path mini-language leaves the inner rectangle as a hole in
             // the full-window rectangle, so only the area outside the selection is darkened. With
             // all-zero input the inner figure is empty and the whole window is masked.
             string data = String.Format("M{0},{1} L{2},{3} {4},{5} {6},{7} z M{8},{9} L{10},{11} {12},{13} {14},{15} z", left, top, left, bottom, right, bottom, right, top,
-                0, 0, wid, 0, wid, het, 0, het);
-            Geometry geo = Geometry.Parse(data);
-            this.rectMask.Data = geo;
+                0, 0, winWidth, 0, winWidth, winHeight, 0, winHeight);
+            this.rectMask.Data = Geometry.Parse(data);
         }
 
         /// <summary>
@@ -281,9 +280,9 @@ namespace ScreenSnipper
                 // the live screen.
                 Hide();
 
-                string _obj = App.image_path;
-                BitmapCreator.SaveBitmapImageIntoFile(_obj, (int)x, (int)y, (int)width, (int)height);
-                LogerHelper.Debug("Capture:filename=" + _obj);
+                string imagePath = App.image_path;
+                BitmapCreator.SaveBitmapImageIntoFile(imagePath, x, y, width, height);
+                LogerHelper.Debug("Capture:filename=" + imagePath);
                 shotOk = true;
             }
             MainWindowExit();
@@ -299,16 +298,16 @@ namespace ScreenSnipper
         {
             LogerHelper.Debug("MainWindowExit");
 
-            int spin = global::ScreenSnipper.Common.Win32.ShowWindow(App.foreWnd, (int)global::ScreenSnipper.Common.Const.SW_SHOW);
-            LogerHelper.Debug("ShowWindow SW_SHOW ret=" + spin);
+            int ret = global::ScreenSnipper.Common.Win32.ShowWindow(App.foreWnd, global::ScreenSnipper.Common.Const.SW_SHOW);
+            LogerHelper.Debug("ShowWindow SW_SHOW ret=" + ret);
             if (!shotOk && App.foreWnd != IntPtr.Zero)
             {
                 global::ScreenSnipper.Common.Win32.SetForegroundWindow(App.foreWnd);
 
                 this.Hide();
                 ScreenSnipper.Common.GetWndHwnd handler = new ScreenSnipper.Common.GetWndHwnd("Image viewer");
-                List<IntPtr> ptr = handler.GetHwnd();
-                foreach (IntPtr p in ptr)
+                List<IntPtr> viewerWnds = handler.GetHwnd();
+                foreach (IntPtr p in viewerWnds)
                 {
                     global::ScreenSnipper.Common.Win32.SetForegroundWindow(p);
                 }
@@ -453,7 +452,7 @@ namespace ScreenSnipper
                 this.rectMask.StrokeThickness = 0;
 
                 this.CaptureMouse();
-                this.snipper_tag = true;
+                this.isDraggingRect = true;
                 this.snipper_start = e.GetPosition(this);
 
                 this.InitCtlSnipper();
@@ -509,8 +508,8 @@ namespace ScreenSnipper
                     int start_index = 0;
                     int end_index = fingerTrack.Count - 1;
 
-                    string _obj = App.image_path;
-                    LogerHelper.Debug("Capture: Window_MouseLeftButtonUp ,filename=" + _obj);
+                    string imagePath = App.image_path;
+                    LogerHelper.Debug("Capture: Window_MouseLeftButtonUp ,filename=" + imagePath);
 
                     System.Windows.Point _endPoint = e.GetPosition(this);
                     line.Points.Add(_endPoint);
@@ -543,7 +542,7 @@ namespace ScreenSnipper
                         }
 
                         // excessPoint (2) matches the extra slot, giving loop length + 1 points.
-                        if (Util.CalcAndSavePicture(x_coordinate, y_coordinate, end_index - start_index + excessPoint, _obj))
+                        if (Util.CalcAndSavePicture(x_coordinate, y_coordinate, end_index - start_index + excessPoint, imagePath))
                         {
                             this.Hide();
                             shotOk = true;
@@ -562,7 +561,6 @@ namespace ScreenSnipper
                         int vib_start = 1;
                         int vib_end = end_index - 1;
                         int index = 0;
-                        index = 0;
                         for (; index < fingerTrack.Count / 2; ++index)
                         {
                             if ((Math.Abs(fingerTrack[index].X - fingerTrack[0].X) <= 30) &&
@@ -611,7 +609,7 @@ namespace ScreenSnipper
                                 y_coordinate[i] = (int)(controlPoints[index].Y * zoom_scale);
                             }
                         }
-                        if (Util.CalcAndSavePicture(x_coordinate, y_coordinate, end_index - start_index + controlPoints.Count, _obj))
+                        if (Util.CalcAndSavePicture(x_coordinate, y_coordinate, end_index - start_index + controlPoints.Count, imagePath))
                         {
                             this.Hide();
                             try
@@ -621,7 +619,7 @@ namespace ScreenSnipper
                             }
                             catch (Exception ex)
                             {
-                                LogerHelper.Error("arbitary screen fail1,saveName=" + _obj + ",error:" + ex.Message);
+                                LogerHelper.Error("arbitary screen fail1,saveName=" + imagePath + ",error:" + ex.Message);
                                 ResetState();
                             }
                         }
@@ -648,11 +646,11 @@ namespace ScreenSnipper
             }
 
             // Set only in RECTANGLE mode by a left press; the dragged rectangle is saved on release.
-            if (snipper_tag == true)
+            if (isDraggingRect)
             {
                 this.Capture(ctlSnipper.Margin.Left, ctlSnipper.Margin.Top, ctlSnipper.Width, ctlSnipper.Height);
                 shotOk = true;
-                snipper_tag = false;
+                isDraggingRect = false;
                 this.SetMask(0, 0, 0, 0);
                 this.InitCtlSnipper();
                 this.rectMask.StrokeThickness = 1;
@@ -667,7 +665,7 @@ namespace ScreenSnipper
             if (IsHintExist()) return;
             if (App.capture_type == App.CAPTURE_TYPE.RECTANGLE)
             {
-                if (snipper_tag)
+                if (isDraggingRect)
                 {
                     System.Windows.Point pt = e.GetPosition(this);
 
@@ -695,10 +693,10 @@ namespace ScreenSnipper
                     System.Windows.Point tempPoint = e.GetPosition(this);
                     fingerTrack.Add(tempPoint);
                     int lineCount = line.Points.Count();
-                    // Past _Step points the stroke is checked for a loop. If one is found the
-                    // stroke is thrown away and this move ends there, otherwise the limit grows by
-                    // 500, so a very long stroke keeps being rechecked.
-                    if (lineCount > _Step)
+                    // Past loopCheckCount points the stroke is checked for a loop. If one is found
+                    // the stroke is thrown away and this move ends there, otherwise the limit grows
+                    // by 500, so a very long stroke keeps being rechecked.
+                    if (lineCount > loopCheckCount)
                     {
                         int start_index = 0;
                         int end_index = 0;
@@ -709,7 +707,7 @@ namespace ScreenSnipper
                         }              
                         else
                         {
-                            _Step += 500;
+                            loopCheckCount += 500;
                         }
                     }
                     line.Points.Add(tempPoint);
@@ -814,7 +812,7 @@ namespace ScreenSnipper
                         }));
 
                         int lineCount = line.Points.Count();
-                        if (lineCount > _Step)
+                        if (lineCount > loopCheckCount)
                         {
                             int start_index = 0;
                             int end_index = 0;
@@ -824,7 +822,7 @@ namespace ScreenSnipper
                             }
                             else
                             {
-                                _Step += 500;
+                                loopCheckCount += 500;
                             }
                         }
 
@@ -840,7 +838,7 @@ namespace ScreenSnipper
                             // slope, so about pi/2 (1.57) is used instead.
                             if (tempPoint.X != fingerTrack.First().X)
                             {
-                                double tempAngle = Math.Atan((tempPoint.Y - (double)fingerTrack.First().Y) / (tempPoint.X - (double)fingerTrack.First().X));
+                                double tempAngle = Math.Atan((tempPoint.Y - fingerTrack.First().Y) / (tempPoint.X - fingerTrack.First().X));
                                 angle.Add(tempAngle);
                             }
                             else
@@ -850,7 +848,7 @@ namespace ScreenSnipper
 
                             if (tempPoint.X != fingerTrack[fingerTrack.Count - 2].X)
                             {
-                                double tempAngle = Math.Atan((tempPoint.Y - (double)fingerTrack[fingerTrack.Count - 2].Y) / (tempPoint.X - (double)fingerTrack[fingerTrack.Count - 2].X));
+                                double tempAngle = Math.Atan((tempPoint.Y - fingerTrack[fingerTrack.Count - 2].Y) / (tempPoint.X - fingerTrack[fingerTrack.Count - 2].X));
                                 // Atan gives -pi/2..pi/2. Negative results are moved up by about
                                 // pi so the direction lies in 0..pi, and a flat step after a steep
                                 // one is taken as about pi, keeping the turn continuous.
@@ -908,8 +906,8 @@ namespace ScreenSnipper
                 int start_index = 0;
                 int end_index = fingerTrack.Count - 1;
 
-                string _obj = App.image_path;
-                LogerHelper.Debug("Capture: Window_TouchUp, filename=" + _obj);
+                string imagePath = App.image_path;
+                LogerHelper.Debug("Capture: Window_TouchUp, filename=" + imagePath);
 
                 if (isDrawing && e.TouchDevice.Id == touchId)
                 {
@@ -941,8 +939,8 @@ namespace ScreenSnipper
                         {
                             rect = new Rect(width - 55 * dpi_x_scale, 0, 55 * dpi_x_scale, 55 * dpi_y_scale);
                         }
-                        Point dirac = new Point(_endPoint.X * zoom_scale, _endPoint.Y * zoom_scale);
-                        if (!rect.Contains(dirac))
+                        Point tapPoint = new Point(_endPoint.X * zoom_scale, _endPoint.Y * zoom_scale);
+                        if (!rect.Contains(tapPoint))
                         {
                             try
                             {
@@ -984,9 +982,9 @@ namespace ScreenSnipper
                             y_coordinate[end_index - start_index + 1] = y_coordinate[end_index - start_index];
                         }
 
-                        Util.CalcAndSavePicture(x_coordinate, y_coordinate, end_index - start_index + 2, _obj);
+                        Util.CalcAndSavePicture(x_coordinate, y_coordinate, end_index - start_index + excessPoint, imagePath);
                         // Success here is read from the file existing, not from the return value.
-                        if (!File.Exists(_obj))
+                        if (!File.Exists(imagePath))
                         {
                             ResetState();
                             if (totalFingers == 0)
@@ -1025,7 +1023,6 @@ namespace ScreenSnipper
                             int vib_start = 1;
                             int vib_end = end_index - 1;
                             int index = 0;
-                            index = 0;
                             for (; index < fingerTrack.Count / 2; ++index)
                             {
                                 if ((Math.Abs(fingerTrack[index].X - fingerTrack[0].X) <= 30) &&
@@ -1070,7 +1067,7 @@ namespace ScreenSnipper
                                     y_coordinate[i] = (int)(controlPoints[index].Y * zoom_scale);
                                 }
                             }
-                            if (Util.CalcAndSavePicture(x_coordinate, y_coordinate, end_index - start_index + controlPoints.Count, _obj))
+                            if (Util.CalcAndSavePicture(x_coordinate, y_coordinate, end_index - start_index + controlPoints.Count, imagePath))
                             {
                                 try
                                 {
@@ -1097,10 +1094,10 @@ namespace ScreenSnipper
                             LogerHelper.Debug("IsRectangle");
 
                             IntPtr hwnd = new WindowInteropHelper(this).Handle;
-                            IntPtr ptr = IntPtr.Zero;
+                            IntPtr lineWnd = IntPtr.Zero;
                             try
                             {
-                                ptr = global::ScreenSnipper.Common.Win32.GetNearWindowFromLine((int)(fingerTrack.First().X * dpi_x_scale), (int)(fingerTrack.First().Y * dpi_y_scale),
+                                lineWnd = global::ScreenSnipper.Common.Win32.GetNearWindowFromLine((int)(fingerTrack.First().X * dpi_x_scale), (int)(fingerTrack.First().Y * dpi_y_scale),
                                     (int)(fingerTrack.Last().X * dpi_x_scale), (int)(fingerTrack.Last().Y * dpi_y_scale), hwnd);
                             }
                             catch (Exception ex)
@@ -1110,9 +1107,9 @@ namespace ScreenSnipper
                                 return;
                             }
                             bool is_success = false;
-                            if (ptr != IntPtr.Zero)
+                            if (lineWnd != IntPtr.Zero)
                             {
-                                DrawWindowEdge(ptr);
+                                DrawWindowEdge(lineWnd);
                                 this.Capture(this.ctlSnipper.Margin.Left, this.ctlSnipper.Margin.Top, this.ctlSnipper.Width, this.ctlSnipper.Height);
                                 shotOk = true;
                             }
@@ -1129,7 +1126,7 @@ namespace ScreenSnipper
                                 x_coordinate[3] = (int)(fingerTrack.Last().X * zoom_scale);
                                 y_coordinate[3] = (int)(fingerTrack[0].Y * zoom_scale);
 
-                                is_success = Util.CalcAndSavePicture(x_coordinate, y_coordinate, 4, _obj);
+                                is_success = Util.CalcAndSavePicture(x_coordinate, y_coordinate, 4, imagePath);
                             }
                             if (is_success)
                             {
@@ -1204,8 +1201,7 @@ namespace ScreenSnipper
 
         private void SetCtlSnipper(double left, double top, double width, double height)
         {
-            string _msg = left.ToString() + "," + top.ToString() + "," + width.ToString() + "," + height.ToString();
-            LogerHelper.Debug("snipper shape is" + _msg);
+            LogerHelper.Debug("snipper shape is" + left.ToString() + "," + top.ToString() + "," + width.ToString() + "," + height.ToString());
             this.ctlSnipper.Margin = new Thickness(left, top, 0, 0);
             this.ctlSnipper.Width = width;
             this.ctlSnipper.Height = height;
@@ -1245,11 +1241,11 @@ namespace ScreenSnipper
         /// </summary>
         private bool IfFlash(Point point)
         {
-            bool isChanged = false;
+            bool hintVisible = false;
             Rect hintRect;
             if (this.touchHint.Visibility == Visibility.Visible)
             {
-                isChanged = true;
+                hintVisible = true;
                 double left = (screen_width / zoom_scale - this.touchHint.Width) / 2;
                 double top = (screen_height / zoom_scale - this.touchHint.Height) / 2;
                 hintRect = new Rect(left, top, touchHint.wholeHint.ActualWidth, touchHint.wholeHint.ActualHeight);
@@ -1257,7 +1253,7 @@ namespace ScreenSnipper
             }
             else if (this.trifingerTip.Visibility == Visibility.Visible)
             {
-                isChanged = true;
+                hintVisible = true;
                 double left = (screen_width / zoom_scale - this.trifingerTip.Width) / 2;
                 double top = (screen_height / zoom_scale - this.trifingerTip.Height) / 2;
                 hintRect = new Rect(left, top, trifingerTip.wholeHint.ActualWidth, trifingerTip.wholeHint.ActualHeight);
@@ -1265,14 +1261,14 @@ namespace ScreenSnipper
             }
             else if (this.unTouchTip.Visibility == Visibility.Visible)
             {
-                isChanged = true;
+                hintVisible = true;
                 double left = (screen_width / zoom_scale - this.unTouchTip.Width - 20);
                 double top = (screen_height / zoom_scale - this.unTouchTip.Height - 20);
                 hintRect = new Rect(left, top, unTouchTip.wholeHint.ActualWidth, unTouchTip.wholeHint.ActualHeight);
                 FlashHint(point, hintRect, unTouchTip);
             }
 
-            return isChanged;
+            return hintVisible;
         }
 
         private bool IsHintExist()
@@ -1290,7 +1286,7 @@ namespace ScreenSnipper
         public void ShowWindowSnipper()
         {
             this.rectMask.StrokeThickness = 0;
-            System.Windows.Point point = new System.Windows.Point((float)screen_width / zoom_scale / 2, (float)screen_height / zoom_scale / 2);
+            System.Windows.Point point = new System.Windows.Point(screen_width / zoom_scale / 2, screen_height / zoom_scale / 2);
             this.ctlSnipper.Visibility = Visibility.Visible;
             IntPtr parent = new WindowInteropHelper(Global_MainWindow).Handle;
             IntPtr hWnd = global::ScreenSnipper.Common.Win32.GetWindowFromPoint((int)Math.Round(point.X * dpi_x_scale), (int)Math.Round(point.Y * dpi_y_scale), parent, true, false);
