@@ -146,28 +146,28 @@ namespace MonitorManageStart
         /// </summary>
         /// <param name="Section">项目名称(如 [TypeName] )</param>
         /// <param name="Key">键</param>
-        /// <param name="NoText">默认值</param>
+        /// <param name="defaultValue">默认值</param>
         /// <param name="iniFilePath">文件路径</param>
         /// <returns>读取的值</returns>
-        public static string Read(string Section, string Key, string NoText, string iniFilePath)
+        public static string Read(string Section, string Key, string defaultValue, string iniFilePath)
         {
             if (File.Exists(iniFilePath))
             {
                 StringBuilder temp = new StringBuilder(1024);
                 // The 1024-character buffer caps the returned value. When the key is absent,
-                // NoText is copied into the buffer instead.
-                GetPrivateProfileString(Section, Key, NoText, temp, 1024, iniFilePath);
+                // defaultValue is copied into the buffer instead.
+                GetPrivateProfileString(Section, Key, defaultValue, temp, 1024, iniFilePath);
                 return temp.ToString();
             }
             else
             {
                 // Fallback used only when the given path does not exist. If neither file exists,
-                // the result is an empty string, not NoText.
+                // the result is an empty string, not defaultValue.
                 string secondPath = @"C:\Program Files\Galvorio\HwLcdEnhancement\SetColor.ini";
                 if (File.Exists(secondPath))
                 {
                     StringBuilder temp = new StringBuilder(1024);
-                    GetPrivateProfileString(Section, Key, NoText, temp, 1024, secondPath);
+                    GetPrivateProfileString(Section, Key, defaultValue, temp, 1024, secondPath);
                     return temp.ToString();
                 }
                 else
