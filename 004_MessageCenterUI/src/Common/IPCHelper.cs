@@ -80,7 +80,7 @@ namespace MessageCenterUI.Common
         public delegate void OnRecvAudioPlayDeviceEventHandler(AudioPlayDeviceMessage device);
         public delegate void OnRecvRecordStatusEventHandler(RecordStatusMessage record_status);
         public delegate void OnRecvPhoneAuthorizeResultEventHandler(PhoneAuthorizeResult result);
-        public delegate void OnRecvAutoRecordDcosResultEventHandler(bool isOpen);
+        public delegate void OnRecvAutoRecordDocsResultEventHandler(bool isOpen);
         public delegate void OnRecvAutoRecordClipboardsResultEventHandler(bool isOpen);
         public delegate void OnRecvDocSyncResultEventHandler(DocSyncResult result);
         public delegate void OnRecvUIAuthorizeSyncEventHandler(PhoneAuthorizeResult doc_authorize, PhoneAuthorizeResult clipboard_authorize, DocSyncResult result);
@@ -112,13 +112,13 @@ namespace MessageCenterUI.Common
         public event OnRecvAudioPlayDeviceEventHandler OnRecvAudioPlayDeviceEvent;
         public event OnRecvRecordStatusEventHandler OnRecvRecordStatusEvent;
         public event OnRecvPhoneAuthorizeResultEventHandler OnRecvPhoneAuthorizeResultEvent;
-        public event OnRecvAutoRecordDcosResultEventHandler OnRecvAutoRecordDocsResultEvent;
+        public event OnRecvAutoRecordDocsResultEventHandler OnRecvAutoRecordDocsResultEvent;
         public event OnRecvAutoRecordClipboardsResultEventHandler OnRecvAutoRecordClipboardsResultEvent;
         public event OnRecvDocSyncResultEventHandler OnRecvDocSyncResultEvent;
         public event OnRecvUIAuthorizeSyncEventHandler OnRecvUIAuthorizeSyncEvent;
         public event OnRecvUILayoutStatusEventHandler OnRecvUILayoutStatusEvent;
         public event OnRecvPerformanceStatusEventHandler OnRecvPerformanceStatusEvent;
-        public event OnRecvPhoneClickEnableEventHandler OnRecPhoneClickEnableEvent;
+        public event OnRecvPhoneClickEnableEventHandler OnRecvPhoneClickEnableEvent;
         public event OnRecvDFSSearchEnableChangedEventHandler OnRecvDFSSearchEnableChangedEvent;
         public event OnRecvRefreshDocEventHandler OnRecvRefreshDocEvent;
         public event OnRecvAddDocEventHandler OnRecvAddDocEvent;
@@ -218,7 +218,7 @@ namespace MessageCenterUI.Common
                         break;
                     case "UILayoutStatus": OnRecvUILayoutStatusEvent?.Invoke(Read<UILayoutStatus>(data)); break;
                     case "PerformanceStatus": OnRecvPerformanceStatusEvent?.Invoke(Read<PerformanceStatusMessage>(data)); break;
-                    case "PhoneClickEnable": OnRecPhoneClickEnableEvent?.Invoke(Read<PhoneClickEnableMessage>(data)); break;
+                    case "PhoneClickEnable": OnRecvPhoneClickEnableEvent?.Invoke(Read<PhoneClickEnableMessage>(data)); break;
                     case "DFSSearchEnableChanged": OnRecvDFSSearchEnableChangedEvent?.Invoke(Read<IpcValue<ulong>>(data).Value); break;
                     case "RefreshDoc": OnRecvRefreshDocEvent?.Invoke(Read<List<DocMessage>>(data)); break;
                     case "AddDoc": OnRecvAddDocEvent?.Invoke(Read<DocMessage>(data)); break;

@@ -23,7 +23,7 @@ namespace MessageCenterUI.ViewModel
         public event OnRecvRecordStatusEventHandler OnRecvRecordStatusEvent;
         public event OnRecvPhoneAuthorizeResultEventHandler OnRecvPhoneAuthorizeResultEvent;
         public event OnRecvAutoRecordDocsResultEventHandler OnRecvAutoRecordDocsResultEvent;
-        public event OnRecvAutoRecorClipboardsResultEventHandler OnRecvAutoRecordClipboardsResultEvent;
+        public event OnRecvAutoRecordClipboardsResultEventHandler OnRecvAutoRecordClipboardsResultEvent;
         public event OnRecvDocSyncResultEventHandler OnRecvDocSyncResultEvent;
         public event OnRecvUILayoutStatusEventHandler OnRecvUILayoutStatusEvent;
         public event OnRecvPhoneDisconnectedEventHandler OnRecvPhoneDisconnectedEvent;
@@ -97,20 +97,20 @@ namespace MessageCenterUI.ViewModel
             IPCHelper.GetInstance().OnRecvAudioPlayDeviceEvent += new IPCHelper.OnRecvAudioPlayDeviceEventHandler(CommonVM_OnRecvAudioPlayDeviceEvent);
             IPCHelper.GetInstance().OnRecvRecordStatusEvent += new IPCHelper.OnRecvRecordStatusEventHandler(CommonVM_OnRecvRecordStatusEvent);
             IPCHelper.GetInstance().OnRecvPhoneAuthorizeResultEvent += new IPCHelper.OnRecvPhoneAuthorizeResultEventHandler(CommonVM_OnRecvPhoneAuthorizeResultEvent);
-            IPCHelper.GetInstance().OnRecvAutoRecordDocsResultEvent += new IPCHelper.OnRecvAutoRecordDcosResultEventHandler(CommonVM_OnRecvAutoRecordDocsResultEvent);
+            IPCHelper.GetInstance().OnRecvAutoRecordDocsResultEvent += new IPCHelper.OnRecvAutoRecordDocsResultEventHandler(CommonVM_OnRecvAutoRecordDocsResultEvent);
             IPCHelper.GetInstance().OnRecvAutoRecordClipboardsResultEvent += new IPCHelper.OnRecvAutoRecordClipboardsResultEventHandler(CommonVM_OnRecvAutoRecordClipboardsResultEvent);
             IPCHelper.GetInstance().OnRecvDocSyncResultEvent += new IPCHelper.OnRecvDocSyncResultEventHandler(CommonVM_OnRecvDocSyncResultEvent);
             IPCHelper.GetInstance().OnRecvUIAuthorizeSyncEvent += new IPCHelper.OnRecvUIAuthorizeSyncEventHandler(CommonVM_OnRecvUIAuthorizeSyncEvent);
             IPCHelper.GetInstance().OnRecvUILayoutStatusEvent += new IPCHelper.OnRecvUILayoutStatusEventHandler(CommonVM_OnRecvUILayoutStatusEvent);
             IPCHelper.GetInstance().OnRecvPerformanceStatusEvent += new IPCHelper.OnRecvPerformanceStatusEventHandler(CommonVM_OnRecvPerformanceStatusEvent);
-            IPCHelper.GetInstance().OnRecPhoneClickEnableEvent += new IPCHelper.OnRecvPhoneClickEnableEventHandler(CommonVM_OnRecvPhoneClickEnableEvent);
-            IPCHelper.GetInstance().OnRecvDFSSearchEnableChangedEvent += new IPCHelper.OnRecvDFSSearchEnableChangedEventHandler(CommonVM_OnRecvDFSSearchEnalbleChangedEvent);
+            IPCHelper.GetInstance().OnRecvPhoneClickEnableEvent += new IPCHelper.OnRecvPhoneClickEnableEventHandler(CommonVM_OnRecvPhoneClickEnableEvent);
+            IPCHelper.GetInstance().OnRecvDFSSearchEnableChangedEvent += new IPCHelper.OnRecvDFSSearchEnableChangedEventHandler(CommonVM_OnRecvDFSSearchEnableChangedEvent);
             
         }
         /// <summary>
         /// Passes the flag through unchanged; this layer does not interpret the ulong value.
         /// </summary>
-        private void CommonVM_OnRecvDFSSearchEnalbleChangedEvent(ulong dfssearchEnable)
+        private void CommonVM_OnRecvDFSSearchEnableChangedEvent(ulong dfssearchEnable)
         {
             DFSSearchEnableChangedEvent?.Invoke(dfssearchEnable);
         }
@@ -186,7 +186,7 @@ namespace MessageCenterUI.ViewModel
             }
         }
         #endregion
-        public delegate void OnRecvAutoRecorClipboardsResultEventHandler(bool isOpen);
+        public delegate void OnRecvAutoRecordClipboardsResultEventHandler(bool isOpen);
         public delegate void OnRecvAutoRecordDocsResultEventHandler(bool isOpen);
         public delegate void OnRecvPhoneClickEnableEventHandler(PhoneClickEnableMessage phone_click_enable_sync);
         public delegate void OnRecvPerformanceStatusEventHandler(PerformanceStatusMessage performance_status);
@@ -327,7 +327,7 @@ namespace MessageCenterUI.ViewModel
                 OnRecvRecordStatusEvent(record_status);
             }
         }
-        public delegate void OnRecvDeviceNameChangeHandler(DeviceNameMessage deviceId);
+        public delegate void OnRecvDeviceNameChangeHandler(DeviceNameMessage device);
         private void CommonVM_OnRecvDeviceNameChange(DeviceNameMessage device)
         {
             if (OnRecvDeviceNameChange != null)
