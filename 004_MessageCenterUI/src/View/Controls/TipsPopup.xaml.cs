@@ -94,7 +94,7 @@ namespace MessageCenterUI.View.Controls
                 // 24 is the height of the content-title row, which stays visible even when folded.
                 KeyFrame2.Value = 24;
             }
-            else if (formatted_content_text != null && formatted_content_text.Height > 36)
+            else if (formatted_content_text != null && formatted_content_text.Height > TXTCONTENT_TWO_LINES_HEIGHT)
             {
                 txtContentBtnFold.Visibility = Visibility.Visible;
             }
@@ -139,8 +139,8 @@ namespace MessageCenterUI.View.Controls
             if (txtContentBtnFold.Visibility == Visibility.Visible)
             {
                 // The text gets 232px, leaving room for the 16px arrow docked to its right.
-                txtContent.MaxWidth = 232;
-                txtContent.Height = 18;
+                txtContent.MaxWidth = TXTCONTENT_ELLIPSIS_WIDTH;
+                txtContent.Height = TXTCONTENT_SINGLE_HEIGHT;
                 DockPanel.SetDock(txtContent, Dock.Left);
             }
         }
@@ -151,7 +151,7 @@ namespace MessageCenterUI.View.Controls
             if (formatted_content_text != null && formatted_content_text.Height > 0)
             {
                 txtContent.TextWrapping = TextWrapping.Wrap;
-                if (formatted_content_text.Height > 36)
+                if (formatted_content_text.Height > TXTCONTENT_TWO_LINES_HEIGHT)
                 {
                     // Taller text is capped at three lines: 54 plus a 4px gap gives 58.
                     frame.Value += 58;
@@ -184,7 +184,7 @@ namespace MessageCenterUI.View.Controls
             }
             if (!String.IsNullOrEmpty(data_context.CheckboxText))
             {
-                frame.Value += 32;
+                frame.Value += CHECKBOX_CONTAINER_HEIGHT;
             }
             totalTextPanel.Visibility = Visibility.Collapsed;
             stackpanelItemType2.Visibility = Visibility.Visible;
@@ -287,7 +287,7 @@ namespace MessageCenterUI.View.Controls
                 }
                 if (!String.IsNullOrEmpty(data_context.CheckboxText))
                 {
-                    KeyFrame.Value += 32;
+                    KeyFrame.Value += CHECKBOX_CONTAINER_HEIGHT;
                 }
                 (this.Resources["OpenAction"] as Storyboard).Begin();
             }
@@ -593,7 +593,7 @@ namespace MessageCenterUI.View.Controls
                 // A one-second tick, matching INTERVAL, so each Elapsed call takes 1000 ms off
                 // CloseDelay. A timer from an earlier Loaded is closed first, so only one counts.
                 this.autoCloseTimer?.Close();
-                this.autoCloseTimer = new System.Timers.Timer(((double)1000));
+                this.autoCloseTimer = new System.Timers.Timer(INTERVAL);
 
                 this.autoCloseTimer.Elapsed += new System.Timers.ElapsedEventHandler(this.AutoCloseTimer_Elapsed);
 
@@ -682,8 +682,8 @@ namespace MessageCenterUI.View.Controls
 
                 droplist.PlacementTarget = button;
                 droplist.Placement = PlacementMode.Bottom;
-                droplist.VerticalOffset = -4;
-                droplist.HorizontalOffset = -10;
+                droplist.VerticalOffset = DROPLIST_VERTICAL_OFFSET;
+                droplist.HorizontalOffset = DROPLIST_HORIZONTAL_OFFSET;
                 droplist.IsOpen = true;
                 // StaysOpen false closes the list on any click outside it.
                 droplist.StaysOpen = false;
