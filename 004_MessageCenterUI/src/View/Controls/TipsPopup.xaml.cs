@@ -87,12 +87,12 @@ namespace MessageCenterUI.View.Controls
             // The FoldAction storyboard's single key frame is reused. Its target height is rebuilt
             // from zero on every call, because the helpers below only add to it.
             DoubleAnimationUsingKeyFrames doubleAnimation = ((this.Resources["FoldAction"] as Storyboard).Children[0] as DoubleAnimationUsingKeyFrames);
-            EasingDoubleKeyFrame KeyFrame2 = doubleAnimation.KeyFrames[0] as EasingDoubleKeyFrame;
-            KeyFrame2.Value = 0;
+            EasingDoubleKeyFrame keyFrame = doubleAnimation.KeyFrames[0] as EasingDoubleKeyFrame;
+            keyFrame.Value = 0;
             if (!String.IsNullOrEmpty(data_context.ContentTitle))
             {
                 // 24 is the height of the content-title row, which stays visible even when folded.
-                KeyFrame2.Value = 24;
+                keyFrame.Value = 24;
             }
             else if (formatted_content_text != null && formatted_content_text.Height > TXTCONTENT_TWO_LINES_HEIGHT)
             {
@@ -104,11 +104,11 @@ namespace MessageCenterUI.View.Controls
             }
             if (fold_tag)
             {
-                FrameFoldUI(KeyFrame2);
+                FrameFoldUI(keyFrame);
             }
             else
             {
-                FrameUnFoldUI(KeyFrame2);
+                FrameUnFoldUI(keyFrame);
             }
             (this.Resources["FoldAction"] as Storyboard).Begin();
             // Layout is refreshed at once so the new heights apply before the next measurement.
@@ -344,14 +344,14 @@ namespace MessageCenterUI.View.Controls
         string countDownDesc = string.Empty;
         private string GetTranslatedCountdownText(string rawString, int seconds)
         {
-            int[] argments = { seconds };
+            int[] arguments = { seconds };
 
             // Native output buffer of 1024 bytes, read as UTF-16, which holds at most 512
             // characters.
             byte[] textData = new byte[1024];
 
             string targetString = string.Empty;
-            bool retVal = CommonTools.GetMultiVarStrForDotnet(rawString, argments, argments.Length, App.currentLang, textData, 1024);
+            bool retVal = CommonTools.GetMultiVarStrForDotnet(rawString, arguments, arguments.Length, App.currentLang, textData, 1024);
             if (!retVal)
             {
                 LogTools.LOGGER_ERROR("GetTranslatedCountdownText GetMultiVarStrForDotnet  returns false");
@@ -398,14 +398,14 @@ namespace MessageCenterUI.View.Controls
                 int data = (int)Math.Round(spans, MidpointRounding.AwayFromZero);
 
                 txtCountdown.Text = GetTranslatedCountdownText(countDownDesc, data);
-                FormattedText secound_text = UICommonTools.GetNormalStringWidth(txtCountdown.Text, txtCountdown, COUNT_DOWN_HEIGHT);
-                if (secound_text != null)
+                FormattedText countdown_text = UICommonTools.GetNormalStringWidth(txtCountdown.Text, txtCountdown, COUNT_DOWN_HEIGHT);
+                if (countdown_text != null)
                 {
                     // The countdown text sits inside the first button, but its width plus its 4px
                     // gap is taken from every button equally. A 60px countdown with three buttons
                     // costs each one (60 + 4) / 3 ≈ 21.3.
-                    countdownWidth = (secound_text.Width + MARGIN_COUNT_DOWN) / btnNum;
-                    txtCountdown.Width = secound_text.Width;
+                    countdownWidth = (countdown_text.Width + MARGIN_COUNT_DOWN) / btnNum;
+                    txtCountdown.Width = countdown_text.Width;
                 }
             }
             FormattedText first_text = UICommonTools.GetNormalStringWidth(data_context.FirstBtnText, txtFirstButton, MAX_BOTTOM_BUTTON_HEIGHT);
@@ -497,7 +497,7 @@ namespace MessageCenterUI.View.Controls
 
             if ((data_context.HyperlinkContent != null) && (data_context.HyperlinkContent != string.Empty))
             {
-                UICommonTools.SetHTMLLanguage(txtContent, data_context.HyperlinkContent, HypeLinkClickEvent, txtContent.Width, out formatted_content_text);
+                UICommonTools.SetHTMLLanguage(txtContent, data_context.HyperlinkContent, HyperlinkClickEvent, txtContent.Width, out formatted_content_text);
                 txtContent.Visibility = Visibility.Visible;
             }
             // When plain Content is set it is applied after the hyperlink content, so its text and
@@ -538,7 +538,7 @@ namespace MessageCenterUI.View.Controls
             }
         }
 
-        private void HypeLinkClickEvent(object sender, RoutedEventArgs e)
+        private void HyperlinkClickEvent(object sender, RoutedEventArgs e)
         {
             if (data_context == null)
             {

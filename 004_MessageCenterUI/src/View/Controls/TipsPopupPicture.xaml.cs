@@ -232,7 +232,7 @@ namespace MessageCenterUI.View.Controls
                 this.parent_container.Children.Remove(this);
             }
         }
-        private void HypeLinkClickEvent(object sender, RoutedEventArgs e)
+        private void HyperlinkClickEvent(object sender, RoutedEventArgs e)
         {
             if (this.data_context == null)
             {

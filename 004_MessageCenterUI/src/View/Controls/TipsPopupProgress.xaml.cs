@@ -301,7 +301,7 @@ namespace MessageCenterUI.View.Controls
         /// </summary>
         /// <param name="sender">超链接对象</param>
         /// <param name="e">附加参数</param>
-        private void HypeLinkClickEvent(object sender, System.Windows.RoutedEventArgs e)
+        private void HyperlinkClickEvent(object sender, System.Windows.RoutedEventArgs e)
         {
             if (data_context == null)
             {
