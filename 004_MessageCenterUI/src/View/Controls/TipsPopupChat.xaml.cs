@@ -188,7 +188,7 @@ namespace MessageCenterUI.View.Controls
             // the visible buttons stay flush.
             if (string.IsNullOrEmpty(this.data_context.FirstBtnText))
             {
-                this.secondBtn.Margin = this.secondBtn.Margin = new Thickness(-12, 8, 0, 8);
+                this.secondBtn.Margin = new Thickness(-12, 8, 0, 8);
             }
             if (string.IsNullOrEmpty(this.data_context.SecondBtnText))
             {
@@ -225,9 +225,7 @@ namespace MessageCenterUI.View.Controls
                 this.formatted_content_text = UICommonTools.GetNormalStringSize(this.data_context.Content, this.txtContent, this.txtContent.Width);
                 this.txtContent.Visibility = Visibility.Visible;
             }
-            double extraMinus = MARGIN_BOTTOM_BUTTON;
-
-            this.CalculateBottomButtonMaxWidth(extraMinus);
+            this.CalculateBottomButtonMaxWidth(MARGIN_BOTTOM_BUTTON);
             // The button row is hidden only when all three texts are empty.
             this.gridBottomBtn.Visibility = (string.IsNullOrEmpty(this.data_context.FirstBtnText + this.data_context.SecondBtnText + this.data_context.ThirdBtnText)) ? Visibility.Collapsed : Visibility.Visible;
         }

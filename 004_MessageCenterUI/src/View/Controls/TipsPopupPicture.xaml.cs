@@ -178,7 +178,7 @@ namespace MessageCenterUI.View.Controls
             // A negative left margin cancels the 12 px gap when the preceding button is empty.
             if (string.IsNullOrEmpty(this.data_context.FirstBtnText))
             {
-               this.secondBtn.Margin = this.secondBtn.Margin = new Thickness(-12, 8, 0, 8);
+               this.secondBtn.Margin = new Thickness(-12, 8, 0, 8);
             }
             if (string.IsNullOrEmpty(this.data_context.SecondBtnText))
             {
@@ -216,8 +216,7 @@ namespace MessageCenterUI.View.Controls
                 this.formatted_content_text = UICommonTools.GetNormalStringSize(this.data_context.Content, this.txtContent, this.txtContent.Width);
                 this.txtContent.Visibility = Visibility.Visible;
             }
-            double extraMinus = MARGIN_BOTTOM_BUTTON;
-            this.CalculateBottomButtonMaxWidth(extraMinus);
+            this.CalculateBottomButtonMaxWidth(MARGIN_BOTTOM_BUTTON);
             this.gridBottomBtn.Visibility = (string.IsNullOrEmpty(this.data_context.FirstBtnText + this.data_context.SecondBtnText + this.data_context.ThirdBtnText)) ? Visibility.Collapsed : Visibility.Visible;
             // The 13 px filler replaces the button row as bottom spacing, so exactly one of the
             // two is shown.

@@ -120,22 +120,22 @@ namespace MessageCenterUI.View.Controls
                 parent_container.Children.Insert(index, this);
                 //计算动效起始参数
                 DoubleAnimationUsingKeyFrames doubleAnimation = (Resources["OpenAction"] as Storyboard).Children[0] as DoubleAnimationUsingKeyFrames;
-                EasingDoubleKeyFrame value = doubleAnimation.KeyFrames[0] as EasingDoubleKeyFrame;
+                EasingDoubleKeyFrame keyFrame = doubleAnimation.KeyFrames[0] as EasingDoubleKeyFrame;
                 // Start height for the open animation: 46 title + 8 content top margin + 5
                 // button-area top margin = 59, before the description and button rows are added.
                 // The storyboard animates from here down to keyframe 0 at 0.2s.
-                value.Value = TITLE_HEIGHT + CONTENT_PADDING_TOP + SPLIT_HEIGHT;       //正文上下文Margin
+                keyFrame.Value = TITLE_HEIGHT + CONTENT_PADDING_TOP + SPLIT_HEIGHT;       //正文上下文Margin
                 if (!string.IsNullOrEmpty((data_context as PopupMessage).ProgressDescription))
                 {
                     // Read right after Insert, before a layout pass, so ActualHeight may still be
                     // its value from an earlier layout or 0 on first use.
-                    value.Value += txtContent.ActualHeight;                //内容描述文本高度
+                    keyFrame.Value += txtContent.ActualHeight;                //内容描述文本高度
                 }
                 if (!string.IsNullOrEmpty((data_context as PopupMessage).FirstBtnText))
                 {
                     // Only the first button's text decides whether the 33-pixel button row is
                     // counted, so a card with only a second or third button starts shorter.
-                    value.Value += BOTTOM_BTN_HEIGHT;                           //左侧按钮
+                    keyFrame.Value += BOTTOM_BTN_HEIGHT;                           //左侧按钮
                 }
                 //播放动效
                 (Resources["OpenAction"] as Storyboard).Begin();
@@ -163,9 +163,9 @@ namespace MessageCenterUI.View.Controls
                 // Children[2] is the height animation in CloseAction, so reordering the storyboard
                 // in XAML breaks this lookup.
                 DoubleAnimationUsingKeyFrames doubleAnimation = (Resources["CloseAction"] as Storyboard).Children[2] as DoubleAnimationUsingKeyFrames;
-                EasingDoubleKeyFrame value = doubleAnimation.KeyFrames[0] as EasingDoubleKeyFrame;
+                EasingDoubleKeyFrame keyFrame = doubleAnimation.KeyFrames[0] as EasingDoubleKeyFrame;
                 // gridContent has no Height set in XAML, so its rendered height is taken.
-                value.Value = gridContent.ActualHeight;       //整个控件初始高度
+                keyFrame.Value = gridContent.ActualHeight;       //整个控件初始高度
                 //播放动效
                 (Resources["CloseAction"] as Storyboard).Begin();
             }
@@ -269,13 +269,13 @@ namespace MessageCenterUI.View.Controls
                 return;
             }
             //刷新文本信息
-            double progrss_tmp = data_context.ProgressValue / 100;
+            double progress_ratio = data_context.ProgressValue / 100;
             //处理不同语言会引起部分客户百分比发生缺失的问题
-            txtProgress.Text = progrss_tmp.ToString("#0.##%", System.Globalization.CultureInfo.CreateSpecificCulture(App.currentLang));
+            txtProgress.Text = progress_ratio.ToString("#0.##%", System.Globalization.CultureInfo.CreateSpecificCulture(App.currentLang));
             //调整按钮最大宽度
             CalculateBottomButtonMaxWidth(MARGIN_BOTTOM_BUTTON);
             //刷新进度条
-            progressBar.Width = progrss_tmp * MAX_PROGRESS;
+            progressBar.Width = progress_ratio * MAX_PROGRESS;
 
             //按钮区域展示设计
             gridBottomBtn.Visibility = string.IsNullOrEmpty((data_context.FirstBtnText + data_context.SecondBtnText + data_context.ThirdBtnText)) ? Visibility.Collapsed : Visibility.Visible;
