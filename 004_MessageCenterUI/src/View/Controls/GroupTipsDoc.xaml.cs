@@ -90,10 +90,8 @@ namespace MessageCenterUI.View.Controls
 
         private string GetTipsPromptText()
         {
-            string strPrompt = "";
             string strTipsPrompt = UICommonTools.GetResourceValue("IDS_MESSAGE_TIPS_RECENT_DOCS_TIPS").ToString();
-            strPrompt = string.Format(strTipsPrompt, UICommonTools.GetResourceValue("IDS_MESSAGE_TIPS_SETTING_CENTER").ToString());
-            return strPrompt;
+            return string.Format(strTipsPrompt, UICommonTools.GetResourceValue("IDS_MESSAGE_TIPS_SETTING_CENTER").ToString());
         }
 
         private void TxtTipsConfirm_MouseLeftButtonDown(object sender, RoutedEventArgs e)
@@ -284,9 +282,9 @@ namespace MessageCenterUI.View.Controls
             bool bTitleYesterdayShow = false;
             bool bTitleWeekShow = false;
 
-            Boolean bTitleTodayContian = binding_items.Contains(title_today);
-            Boolean bTitleYesterdayContian = binding_items.Contains(title_yesterday);
-            Boolean bTitleWeekContian = binding_items.Contains(title_week);
+            Boolean bTitleTodayContained = binding_items.Contains(title_today);
+            Boolean bTitleYesterdayContained = binding_items.Contains(title_yesterday);
+            Boolean bTitleWeekContained = binding_items.Contains(title_week);
 
             // Each heading is shown only while at least one document falls in its range. Headings
             // themselves are excluded by the IsTitle test.
@@ -302,30 +300,30 @@ namespace MessageCenterUI.View.Controls
             // before the first document of its range, so the index lookups below see the shifts
             // made by the earlier steps. For example, docs [B+10, B-5] become [today, B+10,
             // yesterday, B-5].
-            if (bTitleTodayContian && !bTitleTodayShow)
+            if (bTitleTodayContained && !bTitleTodayShow)
             {
                 binding_items.Remove(title_today);
             }
-            else if (!bTitleTodayContian && bTitleTodayShow )
+            else if (!bTitleTodayContained && bTitleTodayShow )
             {
                 binding_items.Insert(0, title_today);
             }
 
-            if( bTitleYesterdayContian && !bTitleYesterdayShow )
+            if( bTitleYesterdayContained && !bTitleYesterdayShow )
             {
                 binding_items.Remove(title_yesterday);
             }
-            else if( !bTitleYesterdayContian && bTitleYesterdayShow )
+            else if( !bTitleYesterdayContained && bTitleYesterdayShow )
             {
                 int nPos = binding_items.IndexOf(nFindYesterDoc);
                 binding_items.Insert(nPos, title_yesterday);
             }
 
-            if ( bTitleWeekContian && !bTitleWeekShow )
+            if ( bTitleWeekContained && !bTitleWeekShow )
             {
                 binding_items.Remove(title_week);
             }
-            else if( !bTitleWeekContian && bTitleWeekShow )
+            else if( !bTitleWeekContained && bTitleWeekShow )
             {
                 int nPos = binding_items.IndexOf(nFindWeekDoc);
                 binding_items.Insert(nPos, title_week);
@@ -425,7 +423,7 @@ namespace MessageCenterUI.View.Controls
                 DocVM.GetInstance().SetUIReply(ConstDefine.DOC_REPLY_EVENT.DOC_REPLY_EVENT_IGNORE, doc.Index.ToString());
         }
 
-        private void GroupTipsDoc_IsVisibaleChanged(object sender, DependencyPropertyChangedEventArgs e)
+        private void GroupTipsDoc_IsVisibleChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
             this.InitTipsPromptPanel();
         }
