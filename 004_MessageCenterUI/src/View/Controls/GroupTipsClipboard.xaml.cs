@@ -54,10 +54,8 @@ namespace MessageCenterUI.View.Controls
 
         private string GetTipsPromptText()
         {
-            string tipStr = "";
             string resTip = UICommonTools.GetResourceValue("IDS_MESSAGE_TIPS_RECENT_CLIPBOARDS_TIPS").ToString();
-            tipStr = string.Format(resTip, UICommonTools.GetResourceValue("IDS_MESSAGE_TIPS_SETTING_CENTER").ToString());
-            return tipStr;
+            return string.Format(resTip, UICommonTools.GetResourceValue("IDS_MESSAGE_TIPS_SETTING_CENTER").ToString());
         }
 
         /// <summary>

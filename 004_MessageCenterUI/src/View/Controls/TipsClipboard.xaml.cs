@@ -169,8 +169,8 @@ namespace MessageCenterUI.View.Controls
             CultureInfo provider = new CultureInfo("en-US");
             // Date must be exactly 17 digits in yyyyMMddHHmmssfff form, or ParseExact throws
             // FormatException.
-            DateTime d = DateTime.ParseExact(this.data_context.Date, "yyyyMMddHHmmssfff", provider);
-            return DateTimeTools.GetTimestampWithMil(d);
+            DateTime date = DateTime.ParseExact(this.data_context.Date, "yyyyMMddHHmmssfff", provider);
+            return DateTimeTools.GetTimestampWithMil(date);
         }
 
         /// <summary>

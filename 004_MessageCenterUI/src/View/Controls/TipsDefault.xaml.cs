@@ -148,10 +148,10 @@ namespace MessageCenterUI.View.Controls
         {
             // All three options get the width of the widest one so the popup lines up however long
             // each localized label is.
-            double MaxWidth = Math.Max(Math.Max(performanceOption0.GetOptionWidth(), performanceOption1.GetOptionWidth()), performanceOption2.GetOptionWidth());
-            performanceOption0.Width = MaxWidth;
-            performanceOption1.Width = MaxWidth;
-            performanceOption2.Width = MaxWidth;
+            double widestOption = Math.Max(Math.Max(performanceOption0.GetOptionWidth(), performanceOption1.GetOptionWidth()), performanceOption2.GetOptionWidth());
+            performanceOption0.Width = widestOption;
+            performanceOption1.Width = widestOption;
+            performanceOption2.Width = widestOption;
             popupPerformance.PlacementTarget = gridPerformance;
             popupPerformance.Placement = PlacementMode.Bottom;
             popupPerformance.VerticalOffset = 0;
