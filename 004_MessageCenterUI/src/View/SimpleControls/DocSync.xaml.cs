@@ -43,8 +43,7 @@ namespace MessageCenterUI.View.SimpleControls
         private DOC_SYNC_STATUS before_status;
 
         /// <summary>
-        /// Used both as the collapsed height in the success state and as the tooltip offset below
-        /// the refresh button.
+        /// The tooltip offset below the refresh button.
         /// </summary>
         private const int POPUP_BTN_DESCRIPTION = 32;
         /// <summary>
@@ -138,11 +137,11 @@ namespace MessageCenterUI.View.SimpleControls
                         this.gridRefresh.Visibility = Visibility.Visible;
                         this.gridRefresh.IsHitTestVisible = true;//恢复可选中状态，以便能够收到mouseEnter等消息
                         Storyboard sb_notify_show = (Storyboard)this.Resources["NotifyShow"];
-                        DoubleAnimationUsingKeyFrames key_frame_anomation = (DoubleAnimationUsingKeyFrames)sb_notify_show.Children[0];
+                        DoubleAnimationUsingKeyFrames key_frame_animation = (DoubleAnimationUsingKeyFrames)sb_notify_show.Children[0];
                         // The Show storyboard is shared, so its single key frame is rewritten with
                         // the target height of each state before Begin.
-                        double height = POPUP_BTN_DESCRIPTION;
-                        ((EasingDoubleKeyFrame)(key_frame_anomation.KeyFrames[0])).Value = height;
+                        double height = REFRESH_CONTENT_HEIGHT;
+                        ((EasingDoubleKeyFrame)(key_frame_animation.KeyFrames[0])).Value = height;
                         sb_notify_show.Begin();
                     }
                     break;
@@ -156,7 +155,7 @@ namespace MessageCenterUI.View.SimpleControls
                             this.gridRetry.IsHitTestVisible = true;//恢复可选中状态，以便能够收到mouseEnter等消息
                         }               
                         Storyboard sb_notify_show = (Storyboard)this.Resources["NotifyShow"];
-                        DoubleAnimationUsingKeyFrames key_frame_anomation = (DoubleAnimationUsingKeyFrames)sb_notify_show.Children[0];
+                        DoubleAnimationUsingKeyFrames key_frame_animation = (DoubleAnimationUsingKeyFrames)sb_notify_show.Children[0];
                         // Example: a text block 20 high gives 28 + 20 + 6 + 28 + 6 + 16 = 104. The
                         // text height is measured at the text block's fixed width of 240, so
                         // wrapping is counted.
@@ -165,7 +164,7 @@ namespace MessageCenterUI.View.SimpleControls
                             RETRY_TXT_PADDING +
                             RETRY_BUTTON_HEIGHT + RETRY_BOTTOM_HEIGHT +
                             RETRY_PADDING_HEIGHT;
-                        ((EasingDoubleKeyFrame)(key_frame_anomation.KeyFrames[0])).Value = height;
+                        ((EasingDoubleKeyFrame)(key_frame_animation.KeyFrames[0])).Value = height;
                         sb_notify_show.Begin();
                     }
                     break;
@@ -173,9 +172,9 @@ namespace MessageCenterUI.View.SimpleControls
                     {
                         this.gridLoading.Visibility = Visibility.Visible;
                         Storyboard sb_notify_show = (Storyboard)this.Resources["NotifyShow"];
-                        DoubleAnimationUsingKeyFrames key_frame_anomation = (DoubleAnimationUsingKeyFrames)sb_notify_show.Children[0];
+                        DoubleAnimationUsingKeyFrames key_frame_animation = (DoubleAnimationUsingKeyFrames)sb_notify_show.Children[0];
                         double height = LOADING_CONTENT_HEIGHT;
-                        ((EasingDoubleKeyFrame)(key_frame_anomation.KeyFrames[0])).Value = height;
+                        ((EasingDoubleKeyFrame)(key_frame_animation.KeyFrames[0])).Value = height;
                         sb_notify_show.Begin();
                         //每次出现之前，都重新播放一次动画比较好
                         this.timer_loading.Start();
@@ -186,13 +185,13 @@ namespace MessageCenterUI.View.SimpleControls
                         this.gridRetry.Visibility = Visibility.Visible;
                         this.gridRetry.IsHitTestVisible = true;//恢复可选中状态，以便能够收到mouseEnter等消息
                         Storyboard sb_notify_show = (Storyboard)this.Resources["NotifyShow"];
-                        DoubleAnimationUsingKeyFrames key_frame_anomation = (DoubleAnimationUsingKeyFrames)sb_notify_show.Children[0];
+                        DoubleAnimationUsingKeyFrames key_frame_animation = (DoubleAnimationUsingKeyFrames)sb_notify_show.Children[0];
                         double height = RETRY_TOP_HEIGHT +
                             UICommonTools.GetNormalStringSize(this.txtSyncFail.Text, this.txtSyncFail, this.txtSyncFail.Width).Height +
                             RETRY_TXT_PADDING +
                             RETRY_BUTTON_HEIGHT + RETRY_BOTTOM_HEIGHT +
                             RETRY_PADDING_HEIGHT;
-                        ((EasingDoubleKeyFrame)(key_frame_anomation.KeyFrames[0])).Value = height;
+                        ((EasingDoubleKeyFrame)(key_frame_animation.KeyFrames[0])).Value = height;
                         sb_notify_show.Begin();
                     }
                     break;
