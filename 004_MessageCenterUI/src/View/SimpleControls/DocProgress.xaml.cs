@@ -75,15 +75,15 @@ namespace MessageCenterUI.View.SimpleControls
             // Relies on the figure declared in XAML: a line, then an arc, then a line.
             if (pathGeometry.Figures.Count > 0 && pathGeometry.Figures[0].Segments.Count == 3)
             {
-                if (pathGeometry.Figures[0].Segments[1] is ArcSegment ar)
+                if (pathGeometry.Figures[0].Segments[1] is ArcSegment arc)
                 {
-                    double Angle = percentage / 100.0 * 360 / 180 * Math.PI;
-                    double pointX = PATH_RADIUS - PATH_RADIUS * Math.Sin(Angle);
-                    double pointY = PATH_RADIUS - PATH_RADIUS * Math.Cos(Angle);
-                    ar.Point = new Point(pointX, pointY);
+                    double angle = percentage / 100.0 * 360 / 180 * Math.PI;
+                    double pointX = PATH_RADIUS - PATH_RADIUS * Math.Sin(angle);
+                    double pointY = PATH_RADIUS - PATH_RADIUS * Math.Cos(angle);
+                    arc.Point = new Point(pointX, pointY);
                     // Below 50 the remaining sweep is over 180 degrees, so the large arc must be
                     // chosen or WPF would draw the short side.
-                    ar.IsLargeArc = percentage < LARGE_ARC_LIMIT;
+                    arc.IsLargeArc = percentage < LARGE_ARC_LIMIT;
                 }
             }
         }

@@ -39,10 +39,9 @@ namespace MessageCenterUI.View.SimpleControls
         /// </summary>
         public void DrawLine()
         {
-            ConstDefine.ChartInfo info = new ConstDefine.ChartInfo();
             // ChartInfo is copied here, so scaling info leaves chart_info unscaled. Example: at
             // scale 1.5 the width 324 becomes 486.
-            info = chart_info;
+            ConstDefine.ChartInfo info = chart_info;
             info.Width = (int)Math.Round(info.Width * scale);
             info.Height = (int)Math.Round(info.Height * scale);
             info.IntervalX = (int)Math.Round(info.IntervalX * scale);
@@ -122,8 +121,7 @@ namespace MessageCenterUI.View.SimpleControls
             {
                 vals[index] = chart_items[index].ValueCur;
             }
-            ConstDefine.ChartInfo info = new ConstDefine.ChartInfo();
-            info = chart_info;
+            ConstDefine.ChartInfo info = chart_info;
             info.Width = (int)Math.Round(info.Width * scale);
             info.Height = (int)Math.Round(info.Height * scale);
             info.IntervalX = (int)Math.Round(info.IntervalX * scale);
@@ -150,9 +148,9 @@ namespace MessageCenterUI.View.SimpleControls
                     cultureInfo = new CultureInfo(App.currentLang, false);
                 }
 
-                NumberFormatInfo nfi1 = cultureInfo.NumberFormat;
+                NumberFormatInfo numberFormat = cultureInfo.NumberFormat;
 
-                str_cur_value = chart_items[chart_items.Count - 1].ValueCur.ToString("F1", nfi1);
+                str_cur_value = chart_items[chart_items.Count - 1].ValueCur.ToString("F1", numberFormat);
                 str_cur_value += App.is_support_power ? "w" : "%";
             }
             catch (Exception)
