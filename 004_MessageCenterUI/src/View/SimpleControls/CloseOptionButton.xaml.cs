@@ -49,9 +49,9 @@ namespace MessageCenterUI.View.SimpleControls
         /// </summary>
         public double GetOptionWidth()
         {
-            FormattedText fontsize = UICommonTools.GetNormalStringSize(this.OptionContent, this.txtContent, 9999);
+            FormattedText formatted_text = UICommonTools.GetNormalStringSize(this.OptionContent, this.txtContent, 9999);
 
-            return fontsize.Width + 20;
+            return formatted_text.Width + 20;
         }
 
         private void GridBK_MouseEnter(object sender, MouseEventArgs e)

@@ -49,16 +49,16 @@ namespace MessageCenterUI.View.SimpleControls
         {
             string imgCheckbox = Data.Selected ? "Checkbox_Selected_Hover@1.5x.png" : "Checkbox_Unselected_Hover@1.5x.png";
             imgCheckbox = "pack://application:,,,/MessageCenterUI;component/Resource/Image/" + imgCheckbox;
-            BitmapImage imgHovet = new BitmapImage(new Uri(imgCheckbox));
-            this.checkboxImg.Source = imgHovet;
+            BitmapImage image = new BitmapImage(new Uri(imgCheckbox));
+            this.checkboxImg.Source = image;
         }
 
         private void CheckboxImg_MouseLeave(object sender, MouseEventArgs e)
         {
             string imgCheckbox = Data.Selected ? "Checkbox_selected_Enabled@1.5x.png" : "Checkbox_Unselected_Enabled@1.5x.png";
             imgCheckbox = "pack://application:,,,/MessageCenterUI;component/Resource/Image/" + imgCheckbox;
-            BitmapImage imgHovet = new BitmapImage(new Uri(imgCheckbox));
-            this.checkboxImg.Source = imgHovet;
+            BitmapImage image = new BitmapImage(new Uri(imgCheckbox));
+            this.checkboxImg.Source = image;
         }
 
         /// <summary>
@@ -71,8 +71,8 @@ namespace MessageCenterUI.View.SimpleControls
             this.Data.Selected = !this.Data.Selected;
             string imgCheckbox = this.Data.Selected ? "Checkbox_Selected_Pressed@1.5x.png" : "Checkbox_Unselected_Pressed@1.5x.png";
             imgCheckbox = "pack://application:,,,/MessageCenterUI;component/Resource/Image/" + imgCheckbox;
-            BitmapImage imgHovet = new BitmapImage(new Uri(imgCheckbox));
-            this.checkboxImg.Source = imgHovet;
+            BitmapImage image = new BitmapImage(new Uri(imgCheckbox));
+            this.checkboxImg.Source = image;
             MessageVM.GetInstance().SetUIReply(popMsg?.Guid, ConstDefine.REPLY_EVENT.REPLY_EVENT_CLICK_CHECKBOX, this.Data.Selected ? $"{this.Index}_1" : $"{this.Index}_0");
         }
     }

@@ -56,8 +56,7 @@ namespace MessageCenterUI.View.SimpleControls
             if (culture.TextInfo.IsRightToLeft)
             {
                 pathSelected.FlowDirection = FlowDirection.LeftToRight;
-                RotateTransform rotateTransform1 = new RotateTransform(315);
-                this.pathSelected.RenderTransform = rotateTransform1;
+                this.pathSelected.RenderTransform = new RotateTransform(315);
             }
         }
 
@@ -88,15 +87,14 @@ namespace MessageCenterUI.View.SimpleControls
             // drawn text.
             int fontsize = 20;
 
-            int rightmaigation = 45;
+            int right_margin = 45;
             int min_width = 130;
 
 
-            FormattedText sizet = UICommonTools.GetNormalStringWidth(txtContent.Text, txtContent, fontsize);
+            FormattedText text_size = UICommonTools.GetNormalStringWidth(txtContent.Text, txtContent, fontsize);
 
             // The text width is truncated to whole units before the margin is added.
-            int w = Math.Max((int)sizet.Width + rightmaigation, min_width);
-            return w;
+            return Math.Max((int)text_size.Width + right_margin, min_width);
         }
 
         
