@@ -7,7 +7,7 @@ using System.Text.RegularExpressions;
 namespace MessageCenterUI.Common
 {
     /// <summary>
-    /// One run of text with its style; hypelink_index numbers the links from 0 in text order.
+    /// One run of text with its style; hyperlink_index numbers the links from 0 in text order.
     /// </summary>
     public class HTML_FONT_STYLE
     {
@@ -17,8 +17,8 @@ namespace MessageCenterUI.Common
         public bool bold;
         public bool italic;
         public bool underline;
-        public bool hypelink;
-        public int hypelink_index;
+        public bool hyperlink;
+        public int hyperlink_index;
 
         internal HTML_FONT_STYLE Clone()
         {
@@ -77,7 +77,7 @@ namespace MessageCenterUI.Common
                     case "b": style.bold = true; break;
                     case "i": style.italic = true; break;
                     case "u": style.underline = true; break;
-                    case "a": style.hypelink = true; style.hypelink_index = links++; break;
+                    case "a": style.hyperlink = true; style.hyperlink_index = links++; break;
                     case "font":
                         foreach (Match a in Attr.Matches(m.Groups[3].Value))
                         {

@@ -23,7 +23,7 @@ namespace MessageCenterUI.Common
         }
         //日志调用dll打印
         [DllImport("MessageCenterUITrans.dll", CharSet = CharSet.Unicode)]
-        static extern void Log(LOG_LEVEL reply_event, [MarshalAs(UnmanagedType.LPWStr)]string message);
+        static extern void Log(LOG_LEVEL level, [MarshalAs(UnmanagedType.LPWStr)]string message);
         [DllImport("MessageCenterUITrans.dll")]
         public static extern void StopLogger();
 

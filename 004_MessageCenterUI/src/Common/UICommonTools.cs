@@ -139,7 +139,7 @@ namespace MessageCenterUI.Common
                     img = System.Windows.Interop.Imaging.CreateBitmapSourceFromHIcon(
                         icon.Handle,
                         new Int32Rect(0, 0, icon.Width, icon.Height),
-                        BitmapSizeOptions.FromWidthAndHeight((int)Math.Round((float)ICON_WIDTH * PrimaryScreen.ScaleX), (int)Math.Round((float)ICON_HEIGHT * PrimaryScreen.ScaleY)));
+                        BitmapSizeOptions.FromWidthAndHeight((int)Math.Round(ICON_WIDTH * PrimaryScreen.ScaleX), (int)Math.Round(ICON_HEIGHT * PrimaryScreen.ScaleY)));
                     // Icon.FromHandle does not take ownership of the handle, so it is released
                     // here by hand. This happens only after the BitmapSource has been built from
                     // it.
@@ -389,7 +389,7 @@ namespace MessageCenterUI.Common
         public static bool GetAutoRecordDocValue()
         {
             int enable = 1;
-            bool reg_result = CommonTools.GetCurUserRegistInt("\\Software\\Galvorio\\PCManager\\setting", "recorddocs", ref enable);
+            CommonTools.GetCurUserRegistInt("\\Software\\Galvorio\\PCManager\\setting", "recorddocs", ref enable);
             return enable == 1;
         }
 
@@ -400,7 +400,7 @@ namespace MessageCenterUI.Common
         public static bool GetAutoRecordClipboardValue()
         {
             int enable = 1;
-            bool reg_result = CommonTools.GetCurUserRegistInt("\\Software\\Galvorio\\PCManager\\setting", "recordclipboards", ref enable);
+            CommonTools.GetCurUserRegistInt("\\Software\\Galvorio\\PCManager\\setting", "recordclipboards", ref enable);
             return enable == 1;
         }
 
@@ -505,7 +505,7 @@ namespace MessageCenterUI.Common
             // 256 bytes hold 128 UTF-16 characters. The text is cut at the first NUL before
             // parsing.
             byte[] szValue = new byte[256];
-            bool reg_result = CommonTools.GetCurUserRegistValue("\\Software\\PCManager\\MessageTips", "SniperType", szValue, (uint)256);
+            bool reg_result = CommonTools.GetCurUserRegistValue("\\Software\\PCManager\\MessageTips", "SniperType", szValue, 256);
             if (reg_result == true)
             {
                 string result_str = Encoding.Unicode.GetString(szValue);
@@ -576,13 +576,13 @@ namespace MessageCenterUI.Common
                     }
                     // The stored value must be a decimal integer string; long.Parse throws on
                     // anything else.
-                    long cha_time = long.Parse(report_tick);
-                    System.TimeSpan cha = (DateTime.UtcNow - new DateTime(1970, 1, 1, 0, 0, 0, 0));
+                    long report_seconds = long.Parse(report_tick);
+                    System.TimeSpan since_epoch = (DateTime.UtcNow - new DateTime(1970, 1, 1, 0, 0, 0, 0));
                     // reportTick holds seconds since 1970-01-01 UTC, and 518400 seconds is 6 days.
                     // For example, with a tick of 1,000,000 and a current time of 1,500,000, the
                     // gap is 500,000, which is less than 518,400, so the result is true. A tick in
                     // the future gives a negative gap and also returns true.
-                    if (cha.TotalSeconds - cha_time < 518400)
+                    if (since_epoch.TotalSeconds - report_seconds < 518400)
                     {
                         return true;
                     }
@@ -819,13 +819,13 @@ namespace MessageCenterUI.Common
                     // the same segments in the same order.
                     set_string_start_position += list_font_style[i].content.Length;
                     Inline setControl;
-                    if (list_font_style[i].hypelink)
+                    if (list_font_style[i].hyperlink)
                     {
                         setControl = new Hyperlink();
                         (setControl as Hyperlink).TextDecorations = null; //去掉系统自带下划线
                         // The Tag carries the link index so a shared click handler can tell the
                         // links apart.
-                        setControl.Tag = list_font_style[i].hypelink_index;
+                        setControl.Tag = list_font_style[i].hyperlink_index;
                         if (click_event != null)
                         {
                             (setControl as Hyperlink).Click += click_event;
@@ -850,7 +850,7 @@ namespace MessageCenterUI.Common
                     {
                         setControl.TextDecorations = TextDecorations.Underline;
                     }
-                    if (list_font_style[i].hypelink)
+                    if (list_font_style[i].hyperlink)
                     {
                         // Link segments always use this fixed blue, overriding the parsed colour.
                         setControl.Foreground = new SolidColorBrush(Color.FromArgb(255, 10, 89, 247));
@@ -869,7 +869,7 @@ namespace MessageCenterUI.Common
                 Typeface typeface = new Typeface(textblock.FontFamily, textblock.FontStyle, textblock.FontWeight, textblock.FontStretch);
                 // The out parameter must be assigned on this path too. Measuring here uses the raw
                 // content, markup included.
-                formatted_text = new FormattedText(content.ToString(), Thread.CurrentThread.CurrentCulture,
+                formatted_text = new FormattedText(content, Thread.CurrentThread.CurrentCulture,
                 System.Windows.FlowDirection.LeftToRight, typeface, textblock.FontSize, Brushes.Black);
                 formatted_text.MaxTextWidth = limit_width;
 
