@@ -395,9 +395,9 @@ namespace MessageCenterUI.View.Controls
             if (isCountDown)
             {
                 double spans = System.TimeSpan.FromMilliseconds(data_context.CloseDelay).TotalSeconds;
-                int data = (int)Math.Round(spans, MidpointRounding.AwayFromZero);
+                int seconds = (int)Math.Round(spans, MidpointRounding.AwayFromZero);
 
-                txtCountdown.Text = GetTranslatedCountdownText(countDownDesc, data);
+                txtCountdown.Text = GetTranslatedCountdownText(countDownDesc, seconds);
                 FormattedText countdown_text = UICommonTools.GetNormalStringWidth(txtCountdown.Text, txtCountdown, COUNT_DOWN_HEIGHT);
                 if (countdown_text != null)
                 {
@@ -588,8 +588,8 @@ namespace MessageCenterUI.View.Controls
             {
                 txtCountdown.Visibility = Visibility.Visible;
                 double spans = System.TimeSpan.FromMilliseconds(data_context.CloseDelay).TotalSeconds;
-                int data = (int)Math.Round(spans, MidpointRounding.AwayFromZero);
-                txtCountdown.Text = GetTranslatedCountdownText(countDownDesc, data);
+                int seconds = (int)Math.Round(spans, MidpointRounding.AwayFromZero);
+                txtCountdown.Text = GetTranslatedCountdownText(countDownDesc, seconds);
                 // A one-second tick, matching INTERVAL, so each Elapsed call takes 1000 ms off
                 // CloseDelay. A timer from an earlier Loaded is closed first, so only one counts.
                 this.autoCloseTimer?.Close();
@@ -624,10 +624,10 @@ namespace MessageCenterUI.View.Controls
                 double spans = System.TimeSpan.FromMilliseconds(data_context.CloseDelay).TotalSeconds;
                 // Seconds shown are rounded half away from zero, so 2500 ms shows 3 and 1400 ms
                 // shows 1.
-                int data = (int)Math.Round(spans, MidpointRounding.AwayFromZero);
+                int seconds = (int)Math.Round(spans, MidpointRounding.AwayFromZero);
                 this.Dispatcher.BeginInvoke(new Action(() =>
                 {
-                    txtCountdown.Text = GetTranslatedCountdownText(countDownDesc, data);
+                    txtCountdown.Text = GetTranslatedCountdownText(countDownDesc, seconds);
                 }));
             }
         }
