@@ -91,8 +91,8 @@ namespace MessageCenterUI.View.Controls
             keyFrame.Value = 0;
             if (!String.IsNullOrEmpty(data_context.ContentTitle))
             {
-                // 24 is the height of the content-title row, which stays visible even when folded.
-                keyFrame.Value = 24;
+                // The content-title row is one single line high and stays visible even when folded.
+                keyFrame.Value = CONTENT_SINGLE_HEIGHT;
             }
             else if (formatted_content_text != null && formatted_content_text.Height > TXTCONTENT_TWO_LINES_HEIGHT)
             {
@@ -268,7 +268,7 @@ namespace MessageCenterUI.View.Controls
 
                 if (!string.IsNullOrEmpty(data_context.ContentTitle))
                 {
-                    KeyFrame.Value += 24;
+                    KeyFrame.Value += CONTENT_SINGLE_HEIGHT;
                 }
                 if (formatted_content_text != null && formatted_content_text.Height > 0)
                 {
