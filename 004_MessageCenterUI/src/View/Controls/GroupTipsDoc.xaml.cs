@@ -120,10 +120,10 @@ namespace MessageCenterUI.View.Controls
             // The list is kept newest first, so the new item goes in front of the first entry that
             // is older. Entries with an equal timestamp stay ahead of it. If no entry is older, it
             // is appended at the end.
-            DocMessage nTop = binding_items.FirstOrDefault(u => u.DocTimestamp < doc.DocTimestamp );
-            if (nTop != null)
+            DocMessage firstOlder = binding_items.FirstOrDefault(u => u.DocTimestamp < doc.DocTimestamp );
+            if (firstOlder != null)
             {
-                int nIndex = binding_items.IndexOf(nTop);
+                int nIndex = binding_items.IndexOf(firstOlder);
                 binding_items.Insert(nIndex, doc);
             }
             else
@@ -139,10 +139,10 @@ namespace MessageCenterUI.View.Controls
         public bool RemoveDocItem(int index)
         {
             // Headings can never be removed by index. Only a document entry matches.
-            DocMessage nSub = binding_items.FirstOrDefault(s => s.Index == index && s.IsTitle == false);
-            if (nSub != null)
+            DocMessage found = binding_items.FirstOrDefault(s => s.Index == index && s.IsTitle == false);
+            if (found != null)
             {
-                binding_items.Remove(nSub);
+                binding_items.Remove(found);
             }
 
             SetContentStatus();
@@ -162,10 +162,10 @@ namespace MessageCenterUI.View.Controls
         {
             // The match is by reference. Removing the entry and adding it again puts it back in
             // its sorted position after its timestamp changed.
-            DocMessage nSub = binding_items.FirstOrDefault(s => s == doc);
-            if (nSub != null)
+            DocMessage found = binding_items.FirstOrDefault(s => s == doc);
+            if (found != null)
             {
-                binding_items.Remove(nSub);
+                binding_items.Remove(found);
                 AddDocItems(doc);
             }
 
@@ -290,11 +290,11 @@ namespace MessageCenterUI.View.Controls
             // themselves are excluded by the IsTitle test.
             bTitleTodayShow = binding_items.FirstOrDefault(u => u.IsTitle == false && u.DocTimestamp > title_yesterday.DocTimestamp) != null;
 
-            DocMessage nFindYesterDoc = binding_items.FirstOrDefault(u => u.IsTitle == false && u.DocTimestamp <= title_yesterday.DocTimestamp && u.DocTimestamp > title_week.DocTimestamp );
-            bTitleYesterdayShow = nFindYesterDoc != null;
+            DocMessage firstYesterdayDoc = binding_items.FirstOrDefault(u => u.IsTitle == false && u.DocTimestamp <= title_yesterday.DocTimestamp && u.DocTimestamp > title_week.DocTimestamp );
+            bTitleYesterdayShow = firstYesterdayDoc != null;
 
-            DocMessage nFindWeekDoc = binding_items.FirstOrDefault(u => u.IsTitle == false && u.DocTimestamp <= title_week.DocTimestamp);
-            bTitleWeekShow = nFindWeekDoc != null;
+            DocMessage firstWeekDoc = binding_items.FirstOrDefault(u => u.IsTitle == false && u.DocTimestamp <= title_week.DocTimestamp);
+            bTitleWeekShow = firstWeekDoc != null;
 
             // The headings are fixed in order today, yesterday, earlier. Each heading is inserted
             // before the first document of its range, so the index lookups below see the shifts
@@ -315,7 +315,7 @@ namespace MessageCenterUI.View.Controls
             }
             else if( !bTitleYesterdayContained && bTitleYesterdayShow )
             {
-                int nPos = binding_items.IndexOf(nFindYesterDoc);
+                int nPos = binding_items.IndexOf(firstYesterdayDoc);
                 binding_items.Insert(nPos, title_yesterday);
             }
 
@@ -325,7 +325,7 @@ namespace MessageCenterUI.View.Controls
             }
             else if( !bTitleWeekContained && bTitleWeekShow )
             {
-                int nPos = binding_items.IndexOf(nFindWeekDoc);
+                int nPos = binding_items.IndexOf(firstWeekDoc);
                 binding_items.Insert(nPos, title_week);
             }
         }
