@@ -45,8 +45,8 @@ namespace MessageCenterUI.View.Controls
             }
             //Tooltips
             this.tip.Visibility = Visibility.Hidden;
-            int MAX_ITEM_WIDTH = 30;
-            FormattedText formatText = UICommonTools.GetNormalStringWidth(txtTitle.Text, txtTitle, MAX_ITEM_WIDTH);
+            int MAX_ITEM_HEIGHT = 30;
+            FormattedText formatText = UICommonTools.GetNormalStringWidth(txtTitle.Text, txtTitle, MAX_ITEM_HEIGHT);
             // The cast truncates the measured width before comparing; the tooltip appears only
             // when the full title would be cut off by the ellipsis.
             if ((int)formatText.Width > txtTitle.Width)
@@ -100,9 +100,9 @@ namespace MessageCenterUI.View.Controls
                     break;
             }
             //Tooltips
-            int MAX_ITEM_WIDTH = 30;
+            int MAX_ITEM_HEIGHT = 30;
             int MAX_PERFORMANCE_WIDTH = 110;
-            FormattedText formatText = UICommonTools.GetNormalStringWidth(txtPerformance.Text, txtPerformance, MAX_ITEM_WIDTH);
+            FormattedText formatText = UICommonTools.GetNormalStringWidth(txtPerformance.Text, txtPerformance, MAX_ITEM_HEIGHT);
             // Unlike the title, the limit here is a fixed 110 rather than the TextBlock's width,
             // so the tooltip follows this constant if the layout changes.
             if ((int)formatText.Width > MAX_PERFORMANCE_WIDTH)

@@ -227,9 +227,9 @@ namespace MessageCenterUI.View.Controls
             //计算每个按钮可用宽度
             double available_width = (AVAILABLE_WIDTH - visible_count * extra_minus) / visible_count;
             //计算每个按钮文字的长度
-            FormattedText size_1 = UICommonTools.GetNormalStringWidth(data_context.FirstBtnText, txtFirstButton, MAX_BOTTOM_BUTTON_HEIGHT);
-            FormattedText size_2 = UICommonTools.GetNormalStringWidth(data_context.SecondBtnText, txtSecondButton, MAX_BOTTOM_BUTTON_HEIGHT);
-            FormattedText size_3 = UICommonTools.GetNormalStringWidth(data_context.ThirdBtnText, txtThirdButton, MAX_BOTTOM_BUTTON_HEIGHT);
+            FormattedText first_size = UICommonTools.GetNormalStringWidth(data_context.FirstBtnText, txtFirstButton, MAX_BOTTOM_BUTTON_HEIGHT);
+            FormattedText second_size = UICommonTools.GetNormalStringWidth(data_context.SecondBtnText, txtSecondButton, MAX_BOTTOM_BUTTON_HEIGHT);
+            FormattedText third_size = UICommonTools.GetNormalStringWidth(data_context.ThirdBtnText, txtThirdButton, MAX_BOTTOM_BUTTON_HEIGHT);
             //调整按钮位置
             if (string.IsNullOrEmpty(data_context.FirstBtnText))
             {
@@ -242,9 +242,9 @@ namespace MessageCenterUI.View.Controls
                 thirdBtn.Margin = new Thickness(-1 * MARGIN_BOTTOM_BUTTON - 2, 8, 0, 8);
             }
             //使用宽度较低者
-            txtFirstButton.Width = System.Math.Min(size_1.Width, available_width);
-            txtSecondButton.Width = System.Math.Min(size_2.Width, available_width);
-            txtThirdButton.Width = System.Math.Min(size_3.Width, available_width);
+            txtFirstButton.Width = System.Math.Min(first_size.Width, available_width);
+            txtSecondButton.Width = System.Math.Min(second_size.Width, available_width);
+            txtThirdButton.Width = System.Math.Min(third_size.Width, available_width);
             //设置文本最大宽度
             SetButtonTextMaxWidth();
         }
