@@ -90,10 +90,8 @@ namespace MessageCenterUI.View.Controls
 
         private string GetTipsPromptText()
         {
-            string strPrompt = "";
             string strTipsPrompt = UICommonTools.GetResourceValue("IDS_MESSAGE_TIPS_RECENT_DOCS_TIPS").ToString();
-            strPrompt = string.Format(strTipsPrompt, UICommonTools.GetResourceValue("IDS_MESSAGE_TIPS_SETTING_CENTER").ToString());
-            return strPrompt;
+            return string.Format(strTipsPrompt, UICommonTools.GetResourceValue("IDS_MESSAGE_TIPS_SETTING_CENTER").ToString());
         }
 
         private void TxtTipsConfirm_MouseLeftButtonDown(object sender, RoutedEventArgs e)
@@ -122,10 +120,10 @@ namespace MessageCenterUI.View.Controls
             // The list is kept newest first, so the new item goes in front of the first entry that
             // is older. Entries with an equal timestamp stay ahead of it. If no entry is older, it
             // is appended at the end.
-            DocMessage nTop = binding_items.FirstOrDefault(u => u.DocTimestamp < doc.DocTimestamp );
-            if (nTop != null)
+            DocMessage firstOlder = binding_items.FirstOrDefault(u => u.DocTimestamp < doc.DocTimestamp );
+            if (firstOlder != null)
             {
-                int nIndex = binding_items.IndexOf(nTop);
+                int nIndex = binding_items.IndexOf(firstOlder);
                 binding_items.Insert(nIndex, doc);
             }
             else
@@ -141,10 +139,10 @@ namespace MessageCenterUI.View.Controls
         public bool RemoveDocItem(int index)
         {
             // Headings can never be removed by index. Only a document entry matches.
-            DocMessage nSub = binding_items.FirstOrDefault(s => s.Index == index && s.IsTitle == false);
-            if (nSub != null)
+            DocMessage found = binding_items.FirstOrDefault(s => s.Index == index && s.IsTitle == false);
+            if (found != null)
             {
-                binding_items.Remove(nSub);
+                binding_items.Remove(found);
             }
 
             SetContentStatus();
@@ -164,10 +162,10 @@ namespace MessageCenterUI.View.Controls
         {
             // The match is by reference. Removing the entry and adding it again puts it back in
             // its sorted position after its timestamp changed.
-            DocMessage nSub = binding_items.FirstOrDefault(s => s == doc);
-            if (nSub != null)
+            DocMessage found = binding_items.FirstOrDefault(s => s == doc);
+            if (found != null)
             {
-                binding_items.Remove(nSub);
+                binding_items.Remove(found);
                 AddDocItems(doc);
             }
 
@@ -284,50 +282,50 @@ namespace MessageCenterUI.View.Controls
             bool bTitleYesterdayShow = false;
             bool bTitleWeekShow = false;
 
-            Boolean bTitleTodayContian = binding_items.Contains(title_today);
-            Boolean bTitleYesterdayContian = binding_items.Contains(title_yesterday);
-            Boolean bTitleWeekContian = binding_items.Contains(title_week);
+            Boolean bTitleTodayContained = binding_items.Contains(title_today);
+            Boolean bTitleYesterdayContained = binding_items.Contains(title_yesterday);
+            Boolean bTitleWeekContained = binding_items.Contains(title_week);
 
             // Each heading is shown only while at least one document falls in its range. Headings
             // themselves are excluded by the IsTitle test.
             bTitleTodayShow = binding_items.FirstOrDefault(u => u.IsTitle == false && u.DocTimestamp > title_yesterday.DocTimestamp) != null;
 
-            DocMessage nFindYesterDoc = binding_items.FirstOrDefault(u => u.IsTitle == false && u.DocTimestamp <= title_yesterday.DocTimestamp && u.DocTimestamp > title_week.DocTimestamp );
-            bTitleYesterdayShow = nFindYesterDoc != null;
+            DocMessage firstYesterdayDoc = binding_items.FirstOrDefault(u => u.IsTitle == false && u.DocTimestamp <= title_yesterday.DocTimestamp && u.DocTimestamp > title_week.DocTimestamp );
+            bTitleYesterdayShow = firstYesterdayDoc != null;
 
-            DocMessage nFindWeekDoc = binding_items.FirstOrDefault(u => u.IsTitle == false && u.DocTimestamp <= title_week.DocTimestamp);
-            bTitleWeekShow = nFindWeekDoc != null;
+            DocMessage firstWeekDoc = binding_items.FirstOrDefault(u => u.IsTitle == false && u.DocTimestamp <= title_week.DocTimestamp);
+            bTitleWeekShow = firstWeekDoc != null;
 
             // The headings are fixed in order today, yesterday, earlier. Each heading is inserted
             // before the first document of its range, so the index lookups below see the shifts
             // made by the earlier steps. For example, docs [B+10, B-5] become [today, B+10,
             // yesterday, B-5].
-            if (bTitleTodayContian && !bTitleTodayShow)
+            if (bTitleTodayContained && !bTitleTodayShow)
             {
                 binding_items.Remove(title_today);
             }
-            else if (!bTitleTodayContian && bTitleTodayShow )
+            else if (!bTitleTodayContained && bTitleTodayShow )
             {
                 binding_items.Insert(0, title_today);
             }
 
-            if( bTitleYesterdayContian && !bTitleYesterdayShow )
+            if( bTitleYesterdayContained && !bTitleYesterdayShow )
             {
                 binding_items.Remove(title_yesterday);
             }
-            else if( !bTitleYesterdayContian && bTitleYesterdayShow )
+            else if( !bTitleYesterdayContained && bTitleYesterdayShow )
             {
-                int nPos = binding_items.IndexOf(nFindYesterDoc);
+                int nPos = binding_items.IndexOf(firstYesterdayDoc);
                 binding_items.Insert(nPos, title_yesterday);
             }
 
-            if ( bTitleWeekContian && !bTitleWeekShow )
+            if ( bTitleWeekContained && !bTitleWeekShow )
             {
                 binding_items.Remove(title_week);
             }
-            else if( !bTitleWeekContian && bTitleWeekShow )
+            else if( !bTitleWeekContained && bTitleWeekShow )
             {
-                int nPos = binding_items.IndexOf(nFindWeekDoc);
+                int nPos = binding_items.IndexOf(firstWeekDoc);
                 binding_items.Insert(nPos, title_week);
             }
         }
@@ -425,7 +423,7 @@ namespace MessageCenterUI.View.Controls
                 DocVM.GetInstance().SetUIReply(ConstDefine.DOC_REPLY_EVENT.DOC_REPLY_EVENT_IGNORE, doc.Index.ToString());
         }
 
-        private void GroupTipsDoc_IsVisibaleChanged(object sender, DependencyPropertyChangedEventArgs e)
+        private void GroupTipsDoc_IsVisibleChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
             this.InitTipsPromptPanel();
         }

@@ -45,8 +45,8 @@ namespace MessageCenterUI.View.Controls
             }
             //Tooltips
             this.tip.Visibility = Visibility.Hidden;
-            int MAX_ITEM_WIDTH = 30;
-            FormattedText formatText = UICommonTools.GetNormalStringWidth(txtTitle.Text, txtTitle, MAX_ITEM_WIDTH);
+            int MAX_ITEM_HEIGHT = 30;
+            FormattedText formatText = UICommonTools.GetNormalStringWidth(txtTitle.Text, txtTitle, MAX_ITEM_HEIGHT);
             // The cast truncates the measured width before comparing; the tooltip appears only
             // when the full title would be cut off by the ellipsis.
             if ((int)formatText.Width > txtTitle.Width)
@@ -100,9 +100,9 @@ namespace MessageCenterUI.View.Controls
                     break;
             }
             //Tooltips
-            int MAX_ITEM_WIDTH = 30;
+            int MAX_ITEM_HEIGHT = 30;
             int MAX_PERFORMANCE_WIDTH = 110;
-            FormattedText formatText = UICommonTools.GetNormalStringWidth(txtPerformance.Text, txtPerformance, MAX_ITEM_WIDTH);
+            FormattedText formatText = UICommonTools.GetNormalStringWidth(txtPerformance.Text, txtPerformance, MAX_ITEM_HEIGHT);
             // Unlike the title, the limit here is a fixed 110 rather than the TextBlock's width,
             // so the tooltip follows this constant if the layout changes.
             if ((int)formatText.Width > MAX_PERFORMANCE_WIDTH)
@@ -148,10 +148,10 @@ namespace MessageCenterUI.View.Controls
         {
             // All three options get the width of the widest one so the popup lines up however long
             // each localized label is.
-            double MaxWidth = Math.Max(Math.Max(performanceOption0.GetOptionWidth(), performanceOption1.GetOptionWidth()), performanceOption2.GetOptionWidth());
-            performanceOption0.Width = MaxWidth;
-            performanceOption1.Width = MaxWidth;
-            performanceOption2.Width = MaxWidth;
+            double widestOption = Math.Max(Math.Max(performanceOption0.GetOptionWidth(), performanceOption1.GetOptionWidth()), performanceOption2.GetOptionWidth());
+            performanceOption0.Width = widestOption;
+            performanceOption1.Width = widestOption;
+            performanceOption2.Width = widestOption;
             popupPerformance.PlacementTarget = gridPerformance;
             popupPerformance.Placement = PlacementMode.Bottom;
             popupPerformance.VerticalOffset = 0;

@@ -87,14 +87,14 @@ namespace MessageCenterUI.View.Controls
             // The FoldAction storyboard's single key frame is reused. Its target height is rebuilt
             // from zero on every call, because the helpers below only add to it.
             DoubleAnimationUsingKeyFrames doubleAnimation = ((this.Resources["FoldAction"] as Storyboard).Children[0] as DoubleAnimationUsingKeyFrames);
-            EasingDoubleKeyFrame KeyFrame2 = doubleAnimation.KeyFrames[0] as EasingDoubleKeyFrame;
-            KeyFrame2.Value = 0;
+            EasingDoubleKeyFrame keyFrame = doubleAnimation.KeyFrames[0] as EasingDoubleKeyFrame;
+            keyFrame.Value = 0;
             if (!String.IsNullOrEmpty(data_context.ContentTitle))
             {
-                // 24 is the height of the content-title row, which stays visible even when folded.
-                KeyFrame2.Value = 24;
+                // The content-title row is one single line high and stays visible even when folded.
+                keyFrame.Value = CONTENT_SINGLE_HEIGHT;
             }
-            else if (formatted_content_text != null && formatted_content_text.Height > 36)
+            else if (formatted_content_text != null && formatted_content_text.Height > TXTCONTENT_TWO_LINES_HEIGHT)
             {
                 txtContentBtnFold.Visibility = Visibility.Visible;
             }
@@ -104,11 +104,11 @@ namespace MessageCenterUI.View.Controls
             }
             if (fold_tag)
             {
-                FrameFoldUI(KeyFrame2);
+                FrameFoldUI(keyFrame);
             }
             else
             {
-                FrameUnFoldUI(KeyFrame2);
+                FrameUnFoldUI(keyFrame);
             }
             (this.Resources["FoldAction"] as Storyboard).Begin();
             // Layout is refreshed at once so the new heights apply before the next measurement.
@@ -139,8 +139,8 @@ namespace MessageCenterUI.View.Controls
             if (txtContentBtnFold.Visibility == Visibility.Visible)
             {
                 // The text gets 232px, leaving room for the 16px arrow docked to its right.
-                txtContent.MaxWidth = 232;
-                txtContent.Height = 18;
+                txtContent.MaxWidth = TXTCONTENT_ELLIPSIS_WIDTH;
+                txtContent.Height = TXTCONTENT_SINGLE_HEIGHT;
                 DockPanel.SetDock(txtContent, Dock.Left);
             }
         }
@@ -151,7 +151,7 @@ namespace MessageCenterUI.View.Controls
             if (formatted_content_text != null && formatted_content_text.Height > 0)
             {
                 txtContent.TextWrapping = TextWrapping.Wrap;
-                if (formatted_content_text.Height > 36)
+                if (formatted_content_text.Height > TXTCONTENT_TWO_LINES_HEIGHT)
                 {
                     // Taller text is capped at three lines: 54 plus a 4px gap gives 58.
                     frame.Value += 58;
@@ -184,7 +184,7 @@ namespace MessageCenterUI.View.Controls
             }
             if (!String.IsNullOrEmpty(data_context.CheckboxText))
             {
-                frame.Value += 32;
+                frame.Value += CHECKBOX_CONTAINER_HEIGHT;
             }
             totalTextPanel.Visibility = Visibility.Collapsed;
             stackpanelItemType2.Visibility = Visibility.Visible;
@@ -268,7 +268,7 @@ namespace MessageCenterUI.View.Controls
 
                 if (!string.IsNullOrEmpty(data_context.ContentTitle))
                 {
-                    KeyFrame.Value += 24;
+                    KeyFrame.Value += CONTENT_SINGLE_HEIGHT;
                 }
                 if (formatted_content_text != null && formatted_content_text.Height > 0)
                 {
@@ -287,7 +287,7 @@ namespace MessageCenterUI.View.Controls
                 }
                 if (!String.IsNullOrEmpty(data_context.CheckboxText))
                 {
-                    KeyFrame.Value += 32;
+                    KeyFrame.Value += CHECKBOX_CONTAINER_HEIGHT;
                 }
                 (this.Resources["OpenAction"] as Storyboard).Begin();
             }
@@ -344,14 +344,14 @@ namespace MessageCenterUI.View.Controls
         string countDownDesc = string.Empty;
         private string GetTranslatedCountdownText(string rawString, int seconds)
         {
-            int[] argments = { seconds };
+            int[] arguments = { seconds };
 
             // Native output buffer of 1024 bytes, read as UTF-16, which holds at most 512
             // characters.
             byte[] textData = new byte[1024];
 
             string targetString = string.Empty;
-            bool retVal = CommonTools.GetMultiVarStrForDotnet(rawString, argments, argments.Length, App.currentLang, textData, 1024);
+            bool retVal = CommonTools.GetMultiVarStrForDotnet(rawString, arguments, arguments.Length, App.currentLang, textData, 1024);
             if (!retVal)
             {
                 LogTools.LOGGER_ERROR("GetTranslatedCountdownText GetMultiVarStrForDotnet  returns false");
@@ -395,17 +395,17 @@ namespace MessageCenterUI.View.Controls
             if (isCountDown)
             {
                 double spans = System.TimeSpan.FromMilliseconds(data_context.CloseDelay).TotalSeconds;
-                int data = (int)Math.Round(spans, MidpointRounding.AwayFromZero);
+                int seconds = (int)Math.Round(spans, MidpointRounding.AwayFromZero);
 
-                txtCountdown.Text = GetTranslatedCountdownText(countDownDesc, data);
-                FormattedText secound_text = UICommonTools.GetNormalStringWidth(txtCountdown.Text, txtCountdown, COUNT_DOWN_HEIGHT);
-                if (secound_text != null)
+                txtCountdown.Text = GetTranslatedCountdownText(countDownDesc, seconds);
+                FormattedText countdown_text = UICommonTools.GetNormalStringWidth(txtCountdown.Text, txtCountdown, COUNT_DOWN_HEIGHT);
+                if (countdown_text != null)
                 {
                     // The countdown text sits inside the first button, but its width plus its 4px
                     // gap is taken from every button equally. A 60px countdown with three buttons
                     // costs each one (60 + 4) / 3 ≈ 21.3.
-                    countdownWidth = (secound_text.Width + MARGIN_COUNT_DOWN) / btnNum;
-                    txtCountdown.Width = secound_text.Width;
+                    countdownWidth = (countdown_text.Width + MARGIN_COUNT_DOWN) / btnNum;
+                    txtCountdown.Width = countdown_text.Width;
                 }
             }
             FormattedText first_text = UICommonTools.GetNormalStringWidth(data_context.FirstBtnText, txtFirstButton, MAX_BOTTOM_BUTTON_HEIGHT);
@@ -497,7 +497,7 @@ namespace MessageCenterUI.View.Controls
 
             if ((data_context.HyperlinkContent != null) && (data_context.HyperlinkContent != string.Empty))
             {
-                UICommonTools.SetHTMLLanguage(txtContent, data_context.HyperlinkContent, HypeLinkClickEvent, txtContent.Width, out formatted_content_text);
+                UICommonTools.SetHTMLLanguage(txtContent, data_context.HyperlinkContent, HyperlinkClickEvent, txtContent.Width, out formatted_content_text);
                 txtContent.Visibility = Visibility.Visible;
             }
             // When plain Content is set it is applied after the hyperlink content, so its text and
@@ -538,7 +538,7 @@ namespace MessageCenterUI.View.Controls
             }
         }
 
-        private void HypeLinkClickEvent(object sender, RoutedEventArgs e)
+        private void HyperlinkClickEvent(object sender, RoutedEventArgs e)
         {
             if (data_context == null)
             {
@@ -588,12 +588,12 @@ namespace MessageCenterUI.View.Controls
             {
                 txtCountdown.Visibility = Visibility.Visible;
                 double spans = System.TimeSpan.FromMilliseconds(data_context.CloseDelay).TotalSeconds;
-                int data = (int)Math.Round(spans, MidpointRounding.AwayFromZero);
-                txtCountdown.Text = GetTranslatedCountdownText(countDownDesc, data);
+                int seconds = (int)Math.Round(spans, MidpointRounding.AwayFromZero);
+                txtCountdown.Text = GetTranslatedCountdownText(countDownDesc, seconds);
                 // A one-second tick, matching INTERVAL, so each Elapsed call takes 1000 ms off
                 // CloseDelay. A timer from an earlier Loaded is closed first, so only one counts.
                 this.autoCloseTimer?.Close();
-                this.autoCloseTimer = new System.Timers.Timer(((double)1000));
+                this.autoCloseTimer = new System.Timers.Timer(INTERVAL);
 
                 this.autoCloseTimer.Elapsed += new System.Timers.ElapsedEventHandler(this.AutoCloseTimer_Elapsed);
 
@@ -624,10 +624,10 @@ namespace MessageCenterUI.View.Controls
                 double spans = System.TimeSpan.FromMilliseconds(data_context.CloseDelay).TotalSeconds;
                 // Seconds shown are rounded half away from zero, so 2500 ms shows 3 and 1400 ms
                 // shows 1.
-                int data = (int)Math.Round(spans, MidpointRounding.AwayFromZero);
+                int seconds = (int)Math.Round(spans, MidpointRounding.AwayFromZero);
                 this.Dispatcher.BeginInvoke(new Action(() =>
                 {
-                    txtCountdown.Text = GetTranslatedCountdownText(countDownDesc, data);
+                    txtCountdown.Text = GetTranslatedCountdownText(countDownDesc, seconds);
                 }));
             }
         }
@@ -682,8 +682,8 @@ namespace MessageCenterUI.View.Controls
 
                 droplist.PlacementTarget = button;
                 droplist.Placement = PlacementMode.Bottom;
-                droplist.VerticalOffset = -4;
-                droplist.HorizontalOffset = -10;
+                droplist.VerticalOffset = DROPLIST_VERTICAL_OFFSET;
+                droplist.HorizontalOffset = DROPLIST_HORIZONTAL_OFFSET;
                 droplist.IsOpen = true;
                 // StaysOpen false closes the list on any click outside it.
                 droplist.StaysOpen = false;
